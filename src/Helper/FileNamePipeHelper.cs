@@ -1,0 +1,117 @@
+using System;
+using System.IO;
+using System.IO.Pipes;
+using System.Threading;
+using System.Threading.Tasks;
+using Timer = System.Threading.Timer;
+using System.Security.Cryptography;
+using QuataLix.Client.Data;
+using QuataLix.Client1;
+
+namespace QuataLix.Client.Helper
+{
+    public class FileNamePipeHelper
+    {
+        //服务器端的管道
+        public NamedPipeServerStream serverStream;
+        private string PipeName = "GmztaFileSharing";
+
+        //开始监听信号
+        public async void StartListening()
+        {
+            using (this.serverStream = new NamedPipeServerStream(this.PipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Message))
+            {
+                try
+                {
+                    await Task.Run(WaitForConnect);
+                    using var reader = new StreamReader(this.serverStream);
+                    {
+                        var message = await reader.ReadToEndAsync();
+                        if(!string.IsNullOrEmpty(message))
+                        {
+                            switch (message.Substring(0, 5))
+                            {
+                                case "pipe1":
+                                    飞网文件传输.from1.listFIleAsync(message.Substring(5));
+                                    break;
+                                case "pipe2":
+                                    if((AppStatus)飞网文件传输.from1.notifyIcon1.Tag==AppStatus.Online)
+                                    {
+                                         
+                                        var neetBody = new TrustUrlClass(message.Substring(5));
+                                        var body = Newtonsoft.Json.JsonConvert.SerializeObject(neetBody);
+                                        var bodyLen = Convert.ToString(body.Length, 16);
+                                        NamedPipeClientHelper nc = new NamedPipeClientHelper();
+                                        nc.BuildSend();
+                                        await nc.SendMessage(飞网文件传输.from1.MessageList["Verify_Deeplink"] + bodyLen + "\r\n" +
+                                            body + "\r\n0\r\n\r\n");
+                                    }
+                                    else
+                                    {
+                                        System.Windows.MessageBox.Show("飞网未处于登录状态无法进行签名操作", "飞网零信任");
+                                    }
+                                    break;
+                            }
+                        }
+                    }
+
+                }
+                catch (Exception)
+                {
+                }
+                finally
+                {
+                    if (this.serverStream.IsConnected)
+                    {
+                        this.serverStream.Disconnect();
+                    }
+                    this.StartListening();
+                }
+            }
+
+        }
+        private Task WaitForConnect()
+        {
+            return this.serverStream.WaitForConnectionAsync();
+        }
+
+        //发送信息
+        public void SendMessageToFirstApp(string message)
+        {
+            try
+            {
+                using (NamedPipeClientStream pipeClient = new NamedPipeClientStream(".", this.PipeName))
+                {
+                    pipeClient.Connect();
+
+                    if (pipeClient.IsConnected)
+                    {
+                        using (StreamWriter writer = new StreamWriter(pipeClient))
+                        {
+                            try
+                            {
+                                writer.Write(message);
+                                writer.Flush();
+                            }
+                            catch (Exception ex)
+                            {
+                                System.Windows.Forms.MessageBox.Show("发送消息时出现异常: " + ex.Message);
+                            }
+                        }
+                    }
+                    else
+                    {
+                        System.Windows.Forms.MessageBox.Show("管道连接失败请重启应用在此尝试");
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                飞网文件传输.from1.notifyIcon1.ShowBalloonTip(1000, "文件发送异常", "\r请检查gmztad服务是否正常启用", System.Windows.Forms.ToolTipIcon.None);
+
+                System.Windows.MessageBox.Show("报错了");
+            }
+        }
+    }
+
+}
