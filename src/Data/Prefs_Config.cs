@@ -1,4 +1,3 @@
-using QuataLix.Modules;
 using System;
 using System.Collections.Generic;
 using System.Linq;

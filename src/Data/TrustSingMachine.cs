@@ -192,12 +192,8 @@ namespace QuataLix.Client.Data
 
     public class Engine
     {
-        /// <summary>
-        /// These byte counters are 32-bit, so a count above int.MaxValue makes Json.NET throw while
-        /// reading the reply.
-        /// </summary>
-        public int RBytes { get; set; }
-        public int WBytes { get; set; }
+        public long RBytes { get; set; }
+        public long WBytes { get; set; }
         public int NumLive { get; set; }
         public int LiveDERPs { get; set; }
         public object LivePeers { get; set; }

@@ -19,7 +19,7 @@ namespace QuataLix.Client.Helper
         //开始监听信号
         public async void StartListening()
         {
-            using (this.serverStream = new NamedPipeServerStream(this.PipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Message))
+            using (this.serverStream = new NamedPipeServerStream(this.PipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte))
             {
                 try
                 {
@@ -48,7 +48,7 @@ namespace QuataLix.Client.Helper
                                     }
                                     else
                                     {
-                                        System.Windows.MessageBox.Show("飞网未处于登录状态无法进行签名操作", "飞网零信任");
+                                        System.Windows.Forms.MessageBox.Show("飞网未处于登录状态无法进行签名操作", "飞网零信任");
                                     }
                                     break;
                             }
@@ -65,6 +65,7 @@ namespace QuataLix.Client.Helper
                     {
                         this.serverStream.Disconnect();
                     }
+                    this.serverStream.Dispose();
                     this.StartListening();
                 }
             }
@@ -109,7 +110,7 @@ namespace QuataLix.Client.Helper
             {
                 飞网文件传输.from1.notifyIcon1.ShowBalloonTip(1000, "文件发送异常", "\r请检查gmztad服务是否正常启用", System.Windows.Forms.ToolTipIcon.None);
 
-                System.Windows.MessageBox.Show("报错了");
+                System.Windows.Forms.MessageBox.Show("报错了");
             }
         }
     }

@@ -542,7 +542,8 @@ namespace QuataLix.Client.Helper
                         {
                             //长度减少
                             length = length - source.Length;
-                            return Encoding.UTF8.GetString(source.Slice(0, source.Length).ToArray());
+                            // A chunk over three or more reads keeps the head stored so far.
+                            return bufferMessage + Encoding.UTF8.GetString(source.Slice(0, source.Length).ToArray());
                         }
                         else
                         {
@@ -774,7 +775,15 @@ namespace QuataLix.Client.Helper
                         && (t.from1.登录飞网MenuItem.Tag == null || t.from1.登录飞网MenuItem.Tag.ToString() != result1.BrowseToURL.ToString()))
                     {
                         t.from1.登录飞网MenuItem.Tag = result1.BrowseToURL.ToString();
-                        System.Diagnostics.Process.Start(result1.BrowseToURL.ToString());
+                        try
+                        {
+                            System.Diagnostics.Process.Start(result1.BrowseToURL.ToString());
+                        }
+                        catch (System.ComponentModel.Win32Exception)
+                        {
+                            // Mono on Linux opens no URL by itself; xdg-open hands it to the browser.
+                            System.Diagnostics.Process.Start("xdg-open", result1.BrowseToURL.ToString());
+                        }
                         //存储认证URL并设置超时自动清除
                         t.from1.StoreUrlWithTimeout(result1.BrowseToURL.ToString());
                     }

@@ -1,0 +1,67 @@
+using QuataLix.Client.Helper;
+using QuataLix.Client1;
+using System;
+using System.IO;
+using System.IO.Pipes;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace QuataLix.Client
+{
+    internal static class Program
+    {
+        /// <summary>
+        /// One instance runs the tray. A second start hands its file ("pipe1") or deep link
+        /// ("pipe2") to it over the GmztaFileSharing pipe and exits.
+        /// </summary>
+        [STAThread]
+        internal static void Main(string[] args)
+        {
+            using (new Mutex(true, "QuataLix.Client.飞网", out bool createdNew))
+            {
+                // Mono keeps a named mutex inside its own process, so a running first start is
+                // also found by its pipe.
+                if (!createdNew || FirstAppIsListening())
+                {
+                    if (args.Length > 0)
+                    {
+                        new FileNamePipeHelper().SendMessageToFirstApp(ToPipeMessage(args[0]));
+                    }
+                    return;
+                }
+
+                Application.EnableVisualStyles();
+                Application.SetCompatibleTextRenderingDefault(false);
+                var form = new 飞网文件传输();
+                new FileNamePipeHelper().StartListening();
+                form.StartThread();
+                if (args.Length > 0)
+                {
+                    new FileNamePipeHelper().SendMessageToFirstApp(ToPipeMessage(args[0]));
+                }
+                Application.Run(form);
+            }
+        }
+
+        private static string ToPipeMessage(string argument)
+        {
+            return File.Exists(argument) ? "pipe1" + Path.GetFullPath(argument) : "pipe2" + argument;
+        }
+
+        private static bool FirstAppIsListening()
+        {
+            try
+            {
+                using (var pipe = new NamedPipeClientStream(".", "GmztaFileSharing"))
+                {
+                    pipe.Connect(200);
+                    return true;
+                }
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+    }
+}

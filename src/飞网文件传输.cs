@@ -1,0 +1,263 @@
+using Newtonsoft.Json;
+using QuataLix.Client.Data;
+using QuataLix.Client.Helper;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+
+namespace QuataLix.Client1
+{
+    /// <summary>
+    /// The tray client: the tray icon with its menu, the monitor of the gmztad pipe, and the
+    /// window that sends a file to a device. The window stays hidden until a file is to be sent.
+    /// </summary>
+    public partial class 飞网文件传输 : Form
+    {
+        public static 飞网文件传输 from1;
+
+        /// <summary>
+        /// The request heads sent to gmztad (shared/protocol.md). A head that takes a body ends
+        /// with Transfer-Encoding: chunked and its blank line, and the caller appends the chunks.
+        /// </summary>
+        public Dictionary<string, string> MessageList = new Dictionary<string, string>();
+
+        public CancellationTokenSource cancellationTokenSource;
+        public Task taskMonitorMagess;
+        public bool firstLog = true;
+        public string ClientID;
+        public string ClientVersion = Application.ProductVersion;
+
+        private System.Threading.Timer loginUrlTimer;
+        private string filePath;
+        private bool allowShow;
+
+        public 飞网文件传输()
+        {
+            InitializeComponent();
+            from1 = this;
+            notifyIcon1.Tag = AppStatus.Offline;
+            MenuConfig(false);
+
+            const string host = "Host: gmztad\r\n";
+            const string chunked = host + "Content-Type: application/json\r\nTransfer-Encoding: chunked\r\n\r\n";
+            MessageList["LoadMessage"] = "GET /v0/watch HTTP/1.1\r\n";
+            MessageList["LoadMessageChunked"] = host + "\r\n";
+            MessageList["ClietnStatus"] = "PATCH /v0/prefs HTTP/1.1\r\n" + chunked;
+            MessageList["Verify_Deeplink"] = "POST /v0/verify-deeplink HTTP/1.1\r\n" + chunked;
+            MessageList["Sign"] = "POST /v0/sign HTTP/1.1\r\n" + chunked;
+            MessageList["Profiles"] = "GET /v0/profiles/ HTTP/1.1\r\n" + host + "\r\n";
+            MessageList["SwitchProfile"] = "POST /v0/profiles/{0} HTTP/1.1\r\n" + host + "Content-Length: 0\r\n\r\n";
+            MessageList["FileTargets"] = "GET /v0/file-targets HTTP/1.1\r\n" + host + "\r\n";
+
+            // The helpers Invoke on this form from other threads, so its handle exists from the start.
+            CreateHandle();
+        }
+
+        protected override void SetVisibleCore(bool value)
+        {
+            base.SetVisibleCore(value && allowShow);
+        }
+
+        #region 监控
+        /// <summary>
+        /// Tries the gmztad pipe every few seconds. Build stops this loop once the bus watch runs,
+        /// and ReadMessage starts it again when the watch ends.
+        /// </summary>
+        public void StartThread()
+        {
+            var source = new CancellationTokenSource();
+            cancellationTokenSource = source;
+            Task.Run(async () =>
+            {
+                while (!source.IsCancellationRequested)
+                {
+                    try
+                    {
+                        await Task.Delay(2000, source.Token);
+                        new NamedPipeClientHelper().Build();
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+            });
+        }
+
+        public void StopThread()
+        {
+            cancellationTokenSource?.Cancel();
+            cancellationTokenSource = null;
+        }
+        #endregion
+
+        #region 请求
+        /// <summary>
+        /// Sends one request on a new connection and handles its reply. The prefs heartbeat is
+        /// followed by the account list, which keeps the accounts in step.
+        /// </summary>
+        public async Task SendMethod(string message)
+        {
+            var helper = new NamedPipeClientHelper();
+            try
+            {
+                helper.BuildSend();
+                await helper.SendMessage(message);
+            }
+            catch (Exception)
+            {
+                return;
+            }
+            finally
+            {
+                helper.Dispose();
+            }
+            if (message.StartsWith(MessageList["ClietnStatus"]))
+            {
+                await SendMethod(MessageList["Profiles"]);
+            }
+        }
+
+        /// <summary>
+        /// Sends body as the one chunk of the request whose head is MessageList[key].
+        /// </summary>
+        public Task SendJson(string key, object body)
+        {
+            string json = JsonConvert.SerializeObject(body);
+            return SendMethod(MessageList[key] + Convert.ToString(json.Length, 16) + "\r\n" + json + "\r\n0\r\n\r\n");
+        }
+        #endregion
+
+        #region 菜单
+        /// <summary>
+        /// Shows (true) or hides (false) the items that describe the joined network.
+        /// </summary>
+        public void MenuConfig(bool show)
+        {
+            当前网络名MenuItem.Visible = show;
+            当前用户名MenuItem.Visible = show;
+            我的设备MenuItem.Visible = show;
+            设备地址MenuItem.Visible = show;
+            授权设备MenuItem.Visible = show;
+            代理模式MenuItem.Visible = show;
+        }
+
+        /// <summary>
+        /// Remembers the login URL that was opened; after a minute it is forgotten, so the same
+        /// URL can open again.
+        /// </summary>
+        public void StoreUrlWithTimeout(string url)
+        {
+            loginUrlTimer?.Dispose();
+            登录飞网MenuItem.Tag = url;
+            loginUrlTimer = new System.Threading.Timer(_ => ClearStoredUrlAndTimer(), null, 60000, Timeout.Infinite);
+        }
+
+        public void ClearStoredUrlAndTimer()
+        {
+            loginUrlTimer?.Dispose();
+            loginUrlTimer = null;
+            登录飞网MenuItem.Tag = null;
+        }
+
+        public void Loadupdate_check(string version, string host)
+        {
+            if (version != ClientVersion)
+            {
+                notifyIcon1.ShowBalloonTip(3000, "发现新版本", "飞网服务版本为 " + version + "，请从 " + host + " 下载新版客户端。", ToolTipIcon.Info);
+            }
+        }
+
+        /// <summary>
+        /// A gateway item's Tag is "StableID,address": choosing it sets that exit gateway, and
+        /// choosing the checked one clears it.
+        /// </summary>
+        public async void ExitNdoe_ClickAsync(object sender, EventArgs e)
+        {
+            var item = (MenuItem)sender;
+            await SendJson("ClietnStatus", new Prefs_Config
+            {
+                ExitNodeID = item.Checked ? "" : item.Tag.ToString().Split(',')[0],
+                ExitNodeIDSet = true,
+            });
+        }
+
+        public void Device_Click(object sender, EventArgs e)
+        {
+            Clipboard.SetText(((MenuItem)sender).Tag.ToString());
+        }
+
+        public async void ChangeMenuItemEvent(object sender, EventArgs e)
+        {
+            await SendMethod(string.Format(MessageList["SwitchProfile"], ((MenuItem)sender).Tag));
+        }
+
+        private void 退出MenuItem_Click(object sender, EventArgs e)
+        {
+            notifyIcon1.Visible = false;
+            notifyIcon1.Dispose();
+            Application.Exit();
+        }
+        #endregion
+
+        #region 文件传输
+        public void AddDeviceToNodes(string name, string peerAPIURL)
+        {
+            Invoke(new Action(() => myDevice.Nodes.Add(new TreeNode(name) { Tag = peerAPIURL })));
+        }
+
+        /// <summary>
+        /// Shows the window for the file at path and asks gmztad for the devices it can go to.
+        /// </summary>
+        public Task listFIleAsync(string path)
+        {
+            if (InvokeRequired)
+            {
+                return (Task)Invoke(new Func<Task>(() => listFIleAsync(path)));
+            }
+            filePath = path;
+            文件Label.Text = "发送文件：" + Path.GetFileName(path);
+            myDevice.Nodes.Clear();
+            allowShow = true;
+            Show();
+            Activate();
+            return SendMethod(MessageList["FileTargets"]);
+        }
+
+        private async void 发送Button_Click(object sender, EventArgs e)
+        {
+            TreeNode device = myDevice.SelectedNode;
+            if (device == null || filePath == null)
+            {
+                return;
+            }
+            string name = Path.GetFileName(filePath);
+            try
+            {
+                using (var client = new WebClient())
+                {
+                    await client.UploadDataTaskAsync(device.Tag + "/v0/put/" + Uri.EscapeDataString(name), "PUT", File.ReadAllBytes(filePath));
+                }
+                notifyIcon1.ShowBalloonTip(1000, "文件发送成功", name + " 已发送到 " + device.Text, ToolTipIcon.None);
+                Hide();
+            }
+            catch (Exception ex)
+            {
+                notifyIcon1.ShowBalloonTip(1000, "文件发送失败", ex.Message, ToolTipIcon.None);
+            }
+        }
+
+        private void 飞网文件传输_FormClosing(object sender, FormClosingEventArgs e)
+        {
+            if (e.CloseReason == CloseReason.UserClosing)
+            {
+                e.Cancel = true;
+                Hide();
+            }
+        }
+        #endregion
+    }
+}

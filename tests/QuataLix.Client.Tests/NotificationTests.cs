@@ -1,0 +1,141 @@
+using QuataLix.Client.Data;
+using QuataLix.Client.Helper;
+using System;
+using System.IO.Pipes;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+using static QuataLix.Client.Tests.AppFixture;
+
+namespace QuataLix.Client.Tests
+{
+    [Collection("app")]
+    public class NotificationTests
+    {
+        const string NetMap = @"""NetMap"": {
+            ""SelfNode"": { ""StableID"": ""nSELF"", ""Name"": ""office-pc.acme.fw."", ""User"": ""1001"", ""ComputedName"": ""office-pc"",
+                ""Hostinfo"": { ""Hostname"": ""OFFICE"" }, ""AllowedIPs"": [""100.64.0.1/32""] },
+            ""UserProfiles"": { ""1001"": { ""DisplayName"": ""Alice"" }, ""1002"": { ""DisplayName"": ""Bob"" } },
+            ""Peers"": [
+                { ""StableID"": ""nLAPTOP"", ""ComputedName"": ""laptop"", ""User"": ""1001"", ""Online"": true, ""Addresses"": [""100.64.0.2/32""], ""AllowedIPs"": [""100.64.0.2/32""] },
+                { ""StableID"": ""nGW"", ""ComputedName"": ""gateway"", ""User"": ""1001"", ""Online"": true, ""Addresses"": [""100.64.0.3/32""], ""AllowedIPs"": [""100.64.0.3/32"", ""::3/128"", ""0.0.0.0/0""] },
+                { ""StableID"": ""nPRN"", ""ComputedName"": ""printer"", ""User"": ""1001"", ""Tags"": [""tag:printer""], ""Online"": true, ""Addresses"": [""100.64.0.4/32""], ""AllowedIPs"": [""100.64.0.4/32""] },
+                { ""StableID"": ""nBOB"", ""ComputedName"": ""bob-phone"", ""User"": ""1002"", ""Online"": true, ""Addresses"": [""100.64.0.5/32""], ""AllowedIPs"": [""100.64.0.5/32""] },
+                { ""StableID"": ""nOLD"", ""ComputedName"": ""old-pc"", ""User"": ""1001"", ""Online"": false, ""Addresses"": [""100.64.0.6/32""], ""AllowedIPs"": [""100.64.0.6/32""] } ] }";
+
+        static string[] Names(Menu.MenuItemCollection items) => items.Cast<MenuItem>().Select(i => i.Text).ToArray();
+
+        [Fact]
+        public void Running_state_with_a_netmap_fills_the_tray()
+        {
+            OnUi(() => Feed(new NamedPipeClientHelper(), @"{""State"": 6, " + NetMap + "}"));
+
+            Assert.Equal(AppStatus.Online, App.notifyIcon1.Tag);
+            Assert.Same(Properties.Resources.在线, App.notifyIcon1.Icon);
+            Assert.True(App.离开飞网MenuItem.Visible);
+            Assert.False(App.进入飞网MenuItem.Visible);
+            Assert.Equal("当前网络：acme", App.当前网络名MenuItem.Text);
+            Assert.Equal("当前用户：Alice", App.当前用户名MenuItem.Text);
+            Assert.Equal("设备名称：office-pc(OFFICE)", App.我的设备MenuItem.Text);
+            Assert.Equal("设备地址：100.64.0.1", App.设备地址MenuItem.Text);
+            Assert.Equal("nSELF", App.ClientID);
+            Assert.Equal(new[] { "点击复制设备IP", "我的设备", "标签设备", "Bob" }, Names(App.授权设备MenuItem.MenuItems));
+            Assert.Equal(new[] { "laptop", "gateway" }, Names(App.授权设备MenuItem.MenuItems["我的设备"].MenuItems));
+            Assert.Equal("100.64.0.5", App.授权设备MenuItem.MenuItems["Bob"].MenuItems[0].Tag);
+            Assert.Equal(new[] { "gateway" }, Names(App.出口网关MenuItem.MenuItems));
+            Assert.Equal("nGW,100.64.0.3/32", App.出口网关MenuItem.MenuItems[0].Tag);
+        }
+
+        [Fact]
+        public void Waiting_stopped_and_logged_out_states_set_the_tray()
+        {
+            // The monitor stays off while this test holds the gmztad pipe name; state 2 applies
+            // only on a connected pipe.
+            App.StopThread();
+            Thread.Sleep(700);
+            try
+            {
+                using (var server = new NamedPipeServerStream("ProtectedPrefix\\Administrators\\Pellerel\\gmztad", PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous))
+                {
+                    var accepted = server.WaitForConnectionAsync();
+                    var helper = new NamedPipeClientHelper();
+                    helper.BuildSend();
+                    accepted.Wait();
+
+                    Feed(helper, @"{""State"": 3}");
+                    Assert.Equal(AppStatus.Online, App.notifyIcon1.Tag);
+                    Assert.Equal("待批准设备", App.notifyIcon1.Text);
+                    Assert.True(App.待批准入网MenuItem.Visible);
+                    Assert.False(App.授权设备MenuItem.Enabled);
+                    Assert.False(App.出口网关MenuItem.Enabled);
+
+                    Feed(helper, @"{""State"": 4}");
+                    Assert.Equal(AppStatus.Disconnected, App.notifyIcon1.Tag);
+                    Assert.Equal("点击连接飞网", App.notifyIcon1.Text);
+                    Assert.True(App.进入飞网MenuItem.Visible);
+                    Assert.False(App.离开飞网MenuItem.Visible);
+
+                    Feed(helper, @"{""State"": 2}");
+                    Assert.Equal(AppStatus.Offline, App.notifyIcon1.Tag);
+                    Assert.Same(Properties.Resources.离线, App.notifyIcon1.Icon);
+                    Assert.Equal("双击登录飞网", App.notifyIcon1.Text);
+                    Assert.False(App.当前网络名MenuItem.Visible);
+                    Assert.False(App.待批准入网MenuItem.Visible);
+                    Assert.True(App.firstLog);
+                    helper.Dispose();
+                }
+            }
+            finally
+            {
+                App.StartThread();
+            }
+        }
+
+        [Fact]
+        public void Prefs_in_a_notification_set_the_options_and_the_gateway()
+        {
+            var helper = new NamedPipeClientHelper();
+            Feed(helper, @"{""State"": 6, " + NetMap + "}");
+            Feed(helper, @"{""Prefs"": { ""ShieldsUp"": true, ""CorpDNS"": true, ""RouteAll"": true, ""ExitNodeAllowLANAccess"": true,
+                ""ForceDaemon"": true, ""AdvertiseRoutes"": [""0.0.0.0/0"", ""::/0""], ""ExitNodeID"": ""nGW"" }}");
+
+            Assert.False(App.允许传入连接MenuItem.Checked);
+            Assert.True(App.使用UniDNS设置MenuItem.Checked);
+            Assert.True(App.使用子网路由MenuItem.Checked);
+            Assert.True(App.允许通过出口网关访问本地网络MenuItem.Checked);
+            Assert.True(App.无人值守MenuItem.Checked);
+            Assert.True(App.将本机作为出口网关MenuItem.Checked);
+            Assert.True(App.出口网关MenuItem.MenuItems["gateway"].Checked);
+            Assert.Same(Properties.Resources.出口网关, App.notifyIcon1.Icon);
+
+            Feed(helper, @"{""Prefs"": { ""ShieldsUp"": false, ""ExitNodeID"": """" }}");
+            Assert.True(App.允许传入连接MenuItem.Checked);
+            Assert.False(App.出口网关MenuItem.MenuItems["gateway"].Checked);
+            Assert.Same(Properties.Resources.在线, App.notifyIcon1.Icon);
+        }
+
+        [Fact]
+        public void SplitBody_joins_a_chunk_over_reads_and_takes_several_in_one()
+        {
+            var helper = new NamedPipeClientHelper();
+            Feed(helper, @"{""State"": 3}", @"{""State"": 4}");
+            Assert.True(App.待批准入网MenuItem.Visible);
+            Assert.Equal(AppStatus.Disconnected, App.notifyIcon1.Tag);
+
+            string json = @"{""State"": 6, ""Padding"": """ + new string('x', 300) + @"""}";
+            byte[] all = Encoding.UTF8.GetBytes(json.Length.ToString("x") + "\r\n" + json + "\r\n");
+            int length = 0;
+            string buffer = "";
+            foreach (var (start, count) in new[] { (0, 100), (100, 100), (200, all.Length - 200) })
+            {
+                Assert.Equal(AppStatus.Disconnected, App.notifyIcon1.Tag);
+                buffer = helper.SplitBody(all.AsSpan(start, count), ref length, ref buffer);
+            }
+            Assert.Null(buffer);
+            Assert.Equal(0, length);
+            Assert.Equal(AppStatus.Online, App.notifyIcon1.Tag);
+        }
+    }
+}
