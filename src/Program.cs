@@ -39,7 +39,8 @@ namespace QuataLix.Client
                 {
                     new FileNamePipeHelper().SendMessageToFirstApp(ToPipeMessage(args[0]));
                 }
-                Application.Run(form);
+                // The form stays hidden until a file is to be sent; its tray icon runs the program.
+                Application.Run();
             }
         }
 

@@ -29,22 +29,34 @@ namespace QuataLix.Client
         private void InitializeComponent()
         {
             this.设备信息Label = new System.Windows.Forms.Label();
+            this.按钮Panel = new System.Windows.Forms.FlowLayoutPanel();
             this.签名Button = new System.Windows.Forms.Button();
             this.取消Button = new System.Windows.Forms.Button();
+            this.按钮Panel.SuspendLayout();
             this.SuspendLayout();
             // 
             // 设备信息Label
             // 
-            this.设备信息Label.Location = new System.Drawing.Point(12, 12);
+            this.设备信息Label.Dock = System.Windows.Forms.DockStyle.Fill;
             this.设备信息Label.Name = "设备信息Label";
-            this.设备信息Label.Size = new System.Drawing.Size(360, 190);
+            this.设备信息Label.Padding = new System.Windows.Forms.Padding(12);
             this.设备信息Label.TabIndex = 0;
+            // 
+            // 按钮Panel
+            // 
+            this.按钮Panel.AutoSize = true;
+            this.按钮Panel.Controls.Add(this.取消Button);
+            this.按钮Panel.Controls.Add(this.签名Button);
+            this.按钮Panel.Dock = System.Windows.Forms.DockStyle.Bottom;
+            this.按钮Panel.FlowDirection = System.Windows.Forms.FlowDirection.RightToLeft;
+            this.按钮Panel.Name = "按钮Panel";
+            this.按钮Panel.Padding = new System.Windows.Forms.Padding(6);
+            this.按钮Panel.TabIndex = 1;
             // 
             // 签名Button
             // 
-            this.签名Button.Location = new System.Drawing.Point(216, 215);
+            this.签名Button.AutoSize = true;
             this.签名Button.Name = "签名Button";
-            this.签名Button.Size = new System.Drawing.Size(75, 25);
             this.签名Button.TabIndex = 1;
             this.签名Button.Text = "签名";
             this.签名Button.UseVisualStyleBackColor = true;
@@ -52,10 +64,9 @@ namespace QuataLix.Client
             // 
             // 取消Button
             // 
+            this.取消Button.AutoSize = true;
             this.取消Button.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-            this.取消Button.Location = new System.Drawing.Point(297, 215);
             this.取消Button.Name = "取消Button";
-            this.取消Button.Size = new System.Drawing.Size(75, 25);
             this.取消Button.TabIndex = 2;
             this.取消Button.Text = "取消";
             this.取消Button.UseVisualStyleBackColor = true;
@@ -67,20 +78,23 @@ namespace QuataLix.Client
             this.CancelButton = this.取消Button;
             this.ClientSize = new System.Drawing.Size(384, 252);
             this.Controls.Add(this.设备信息Label);
-            this.Controls.Add(this.签名Button);
-            this.Controls.Add(this.取消Button);
+            this.Controls.Add(this.按钮Panel);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.MaximizeBox = false;
             this.MinimizeBox = false;
             this.Name = "TrustFrom";
             this.Text = "飞网零信任";
+            this.按钮Panel.ResumeLayout(false);
+            this.按钮Panel.PerformLayout();
             this.ResumeLayout(false);
+            this.PerformLayout();
 
         }
 
         #endregion
 
         public System.Windows.Forms.Label 设备信息Label;
+        private System.Windows.Forms.FlowLayoutPanel 按钮Panel;
         public System.Windows.Forms.Button 签名Button;
         public System.Windows.Forms.Button 取消Button;
     }

@@ -55,7 +55,9 @@ namespace QuataLix.Client1
             this.退出MenuItem = new System.Windows.Forms.MenuItem();
             this.文件Label = new System.Windows.Forms.Label();
             this.myDevice = new System.Windows.Forms.TreeView();
+            this.按钮Panel = new System.Windows.Forms.FlowLayoutPanel();
             this.发送Button = new System.Windows.Forms.Button();
+            this.按钮Panel.SuspendLayout();
             this.SuspendLayout();
             // 
             // notifyIcon1
@@ -219,26 +221,35 @@ namespace QuataLix.Client1
             // 文件Label
             // 
             this.文件Label.AutoEllipsis = true;
-            this.文件Label.Location = new System.Drawing.Point(12, 9);
+            this.文件Label.Dock = System.Windows.Forms.DockStyle.Top;
             this.文件Label.Name = "文件Label";
-            this.文件Label.Size = new System.Drawing.Size(336, 23);
+            this.文件Label.Padding = new System.Windows.Forms.Padding(6);
+            this.文件Label.Size = new System.Drawing.Size(360, 30);
             this.文件Label.TabIndex = 0;
             this.文件Label.Text = "发送文件：";
             // 
             // myDevice
             // 
+            this.myDevice.Dock = System.Windows.Forms.DockStyle.Fill;
             this.myDevice.HideSelection = false;
-            this.myDevice.Location = new System.Drawing.Point(12, 35);
             this.myDevice.Name = "myDevice";
-            this.myDevice.Size = new System.Drawing.Size(336, 220);
             this.myDevice.TabIndex = 1;
+            // 
+            // 按钮Panel
+            // 
+            this.按钮Panel.AutoSize = true;
+            this.按钮Panel.Controls.Add(this.发送Button);
+            this.按钮Panel.Dock = System.Windows.Forms.DockStyle.Bottom;
+            this.按钮Panel.FlowDirection = System.Windows.Forms.FlowDirection.RightToLeft;
+            this.按钮Panel.Name = "按钮Panel";
+            this.按钮Panel.Padding = new System.Windows.Forms.Padding(6);
+            this.按钮Panel.TabIndex = 2;
             // 
             // 发送Button
             // 
-            this.发送Button.Location = new System.Drawing.Point(273, 265);
+            this.发送Button.AutoSize = true;
             this.发送Button.Name = "发送Button";
-            this.发送Button.Size = new System.Drawing.Size(75, 25);
-            this.发送Button.TabIndex = 2;
+            this.发送Button.TabIndex = 0;
             this.发送Button.Text = "发送";
             this.发送Button.UseVisualStyleBackColor = true;
             this.发送Button.Click += new System.EventHandler(this.发送Button_Click);
@@ -248,9 +259,9 @@ namespace QuataLix.Client1
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(360, 300);
-            this.Controls.Add(this.文件Label);
             this.Controls.Add(this.myDevice);
-            this.Controls.Add(this.发送Button);
+            this.Controls.Add(this.文件Label);
+            this.Controls.Add(this.按钮Panel);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.MaximizeBox = false;
             this.Name = "飞网文件传输";
@@ -258,7 +269,10 @@ namespace QuataLix.Client1
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "飞网文件传输";
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.飞网文件传输_FormClosing);
+            this.按钮Panel.ResumeLayout(false);
+            this.按钮Panel.PerformLayout();
             this.ResumeLayout(false);
+            this.PerformLayout();
 
         }
 
@@ -290,6 +304,7 @@ namespace QuataLix.Client1
         public System.Windows.Forms.MenuItem 退出MenuItem;
         private System.Windows.Forms.Label 文件Label;
         public System.Windows.Forms.TreeView myDevice;
+        private System.Windows.Forms.FlowLayoutPanel 按钮Panel;
         public System.Windows.Forms.Button 发送Button;
     }
 }

@@ -33,7 +33,6 @@ namespace QuataLix.Client1
 
         private System.Threading.Timer loginUrlTimer;
         private string filePath;
-        private bool allowShow;
 
         public 飞网文件传输()
         {
@@ -55,11 +54,6 @@ namespace QuataLix.Client1
 
             // The helpers Invoke on this form from other threads, so its handle exists from the start.
             CreateHandle();
-        }
-
-        protected override void SetVisibleCore(bool value)
-        {
-            base.SetVisibleCore(value && allowShow);
         }
 
         #region 监控
@@ -221,7 +215,6 @@ namespace QuataLix.Client1
             filePath = path;
             文件Label.Text = "发送文件：" + Path.GetFileName(path);
             myDevice.Nodes.Clear();
-            allowShow = true;
             Show();
             Activate();
             return SendMethod(MessageList["FileTargets"]);
