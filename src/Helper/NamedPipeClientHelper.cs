@@ -421,11 +421,10 @@ namespace QuataLix.Client.Helper
                                             // least two profiles.
                                             if (resultList.Count() >= 2)
                                             {
-                                                // Runs downward and stops above index 0, so the
-                                                // first entry is kept and removal does not shift the
+                                                // Runs downward, so removal does not shift the
                                                 // entries still to be visited. Only tagged entries
                                                 // (accounts) are removed.
-                                                for (int i = t.from1.当前用户名MenuItem.MenuItems.Count - 1; i > 0; i--)
+                                                for (int i = t.from1.当前用户名MenuItem.MenuItems.Count - 1; i >= 0; i--)
                                                 {
                                                     if (t.from1.当前用户名MenuItem.MenuItems[i].Tag != null)
                                                     {

@@ -1,0 +1,143 @@
+using QuataLix.Client.Data;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using static QuataLix.Client.Tests.AppFixture;
+
+namespace QuataLix.Client.Tests
+{
+    /// <summary>
+    /// Each job through the pipe against the gmztad stand-in, the client run as its start runs it.
+    /// </summary>
+    [Collection("app")]
+    public class StandInTests : IClassFixture<StandIn>
+    {
+        private readonly StandIn gmztad;
+
+        public StandInTests(StandIn gmztad)
+        {
+            this.gmztad = gmztad;
+        }
+
+        static string[] Names(Menu.MenuItemCollection items) => items.Cast<MenuItem>().Select(i => i.Text).ToArray();
+
+        static Form OpenForm(string text)
+        {
+            Form form = null;
+            Until(() =>
+            {
+                try
+                {
+                    form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == text && f.Visible);
+                }
+                catch (System.InvalidOperationException)
+                {
+                }
+                return form != null;
+            });
+            return form;
+        }
+
+        [Fact]
+        public void The_tray_goes_online_and_fills_the_network()
+        {
+            gmztad.Reset();
+
+            Assert.Equal(AppStatus.Online, App.notifyIcon1.Tag);
+            Assert.Equal("当前用户：Alice", App.当前用户名MenuItem.Text);
+            Assert.Equal("设备名称：office-pc", App.我的设备MenuItem.Text);
+            Assert.Equal("设备地址：100.64.0.1", App.设备地址MenuItem.Text);
+            Assert.Equal(new[] { "点击复制设备IP", "我的设备", "标签设备", "Bob" }, Names(App.授权设备MenuItem.MenuItems));
+            Assert.Equal(new[] { "gateway" }, Names(App.出口网关MenuItem.MenuItems));
+        }
+
+        [Fact]
+        public void The_heartbeat_reply_sets_the_options_and_the_accounts()
+        {
+            gmztad.Reset(state => state["Prefs"]["AdvertiseRoutes"] = new JArray("0.0.0.0/0", "::/0"));
+            Assert.True(App.将本机作为出口网关MenuItem.Checked);
+
+            // Only the heartbeat's prefs reply clears this check; the notification never does.
+            gmztad.Reset(state =>
+            {
+                state["Prefs"]["ShieldsUp"] = true;
+                state["Prefs"]["RouteAll"] = true;
+            });
+            Assert.False(App.将本机作为出口网关MenuItem.Checked);
+            Assert.False(App.允许传入连接MenuItem.Checked);
+            Assert.True(App.使用子网路由MenuItem.Checked);
+            Assert.Equal(new[] { "alice@home.example" }, Names(App.当前用户名MenuItem.MenuItems));
+        }
+
+        [Fact]
+        public void Choosing_a_gateway_and_choosing_it_again()
+        {
+            gmztad.Reset();
+            var gateway = App.出口网关MenuItem.MenuItems["gateway"];
+
+            OnUi(() => gateway.PerformClick());
+            Until(() => gateway.Checked && App.notifyIcon1.Icon == Properties.Resources.出口网关);
+
+            OnUi(() => gateway.PerformClick());
+            Until(() => !gateway.Checked && App.notifyIcon1.Icon == Properties.Resources.在线);
+        }
+
+        [Fact]
+        public void Switching_account()
+        {
+            gmztad.Reset();
+            Until(() => App.当前用户名MenuItem.MenuItems.Count == 1);
+
+            OnUi(() => App.当前用户名MenuItem.MenuItems[0].PerformClick());
+            Until(() => App.ClientID == "nSELF2" && Names(App.当前用户名MenuItem.MenuItems).SequenceEqual(new[] { "alice@acme.example" }));
+        }
+
+        [Fact]
+        public void A_deep_link_opens_the_device_and_signs_it_and_a_bad_link_shows_the_error()
+        {
+            gmztad.Reset();
+
+            Program.Main(new[] { "feiwang://v1/sign?nk=nodekey:abc123&tp=tlpub:def456&dn=phone&os=android&em=bob%40acme.example" });
+            var trust = (TrustFrom)OpenForm("飞网零信任");
+            Assert.Contains("bob@acme.example", trust.设备信息Label.Text);
+            trust.Invoke(new MethodInvoker(() => trust.签名Button.PerformClick()));
+            Until(() => gmztad.Output.Contains("signed nodekey:abc123 tlpub:def456") && !trust.Visible);
+
+            Program.Main(new[] { "feiwang://v1/sign?nk=nodekey:abc123" });
+            var error = OpenForm("错误!");
+            error.Invoke(new MethodInvoker(error.Close));
+        }
+
+        [Fact]
+        public void A_file_goes_to_the_chosen_device()
+        {
+            gmztad.Reset();
+            string file = Path.Combine(gmztad.Folder, "报告.txt");
+            File.WriteAllText(file, "飞网");
+
+            Program.Main(new[] { file });
+            Until(() => App.Visible && App.myDevice.Nodes.Count == 3);
+            OnUi(() =>
+            {
+                App.myDevice.SelectedNode = App.myDevice.Nodes.Cast<TreeNode>().Single(n => n.Text == "laptop");
+                App.发送Button.PerformClick();
+            });
+            string received = Path.Combine(gmztad.Folder, "inbox", "laptop", "报告.txt");
+            Until(() => File.Exists(received) && File.ReadAllText(received) == "飞网");
+            Until(() => !App.Visible);
+        }
+
+        [Fact]
+        public void A_refused_prefs_edit_shows_the_error_box()
+        {
+            gmztad.Reset();
+
+            _ = App.SendJson("ClietnStatus", new Prefs_Config { ExitNodeID = "nLAPTOP", ExitNodeIDSet = true });
+            var error = OpenForm("错误!");
+            error.Invoke(new MethodInvoker(error.Close));
+        }
+    }
+}
