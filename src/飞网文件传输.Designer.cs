@@ -66,6 +66,8 @@ namespace QuataLix.Client1
             this.notifyIcon1.Icon = QuataLix.Client.Properties.Resources.离线;
             this.notifyIcon1.Text = "飞网";
             this.notifyIcon1.Visible = true;
+            this.notifyIcon1.DoubleClick += new System.EventHandler(this.notifyIcon1_DoubleClick);
+            this.notifyIcon1.MouseClick += new System.Windows.Forms.MouseEventHandler(this.notifyIcon1_MouseClick);
             // 
             // contextMenu1
             // 
@@ -90,6 +92,7 @@ namespace QuataLix.Client1
             this.登录飞网MenuItem.Enabled = false;
             this.登录飞网MenuItem.Index = 0;
             this.登录飞网MenuItem.Text = "登录飞网";
+            this.登录飞网MenuItem.Click += new System.EventHandler(this.登录飞网MenuItem_Click);
             // 
             // 待批准入网MenuItem
             // 
@@ -169,42 +172,50 @@ namespace QuataLix.Client1
             // 
             this.允许传入连接MenuItem.Index = 0;
             this.允许传入连接MenuItem.Text = "允许传入连接";
+            this.允许传入连接MenuItem.Click += new System.EventHandler(this.允许传入连接MenuItem_Click);
             // 
             // 使用UniDNS设置MenuItem
             // 
             this.使用UniDNS设置MenuItem.Index = 1;
             this.使用UniDNS设置MenuItem.Text = "使用UniDNS设置";
+            this.使用UniDNS设置MenuItem.Click += new System.EventHandler(this.使用UniDNS设置MenuItem_Click);
             // 
             // 使用子网路由MenuItem
             // 
             this.使用子网路由MenuItem.Index = 2;
             this.使用子网路由MenuItem.Text = "使用子网路由";
+            this.使用子网路由MenuItem.Click += new System.EventHandler(this.使用子网路由MenuItem_Click);
             // 
             // 允许通过出口网关访问本地网络MenuItem
             // 
             this.允许通过出口网关访问本地网络MenuItem.Index = 3;
             this.允许通过出口网关访问本地网络MenuItem.Text = "允许通过出口网关访问本地网络";
+            this.允许通过出口网关访问本地网络MenuItem.Click += new System.EventHandler(this.允许通过出口网关访问本地网络MenuItem_Click);
             // 
             // 无人值守MenuItem
             // 
             this.无人值守MenuItem.Index = 4;
             this.无人值守MenuItem.Text = "无人值守";
+            this.无人值守MenuItem.Click += new System.EventHandler(this.无人值守MenuItem_Click);
             // 
             // 将本机作为出口网关MenuItem
             // 
             this.将本机作为出口网关MenuItem.Index = 5;
             this.将本机作为出口网关MenuItem.Text = "将本机作为出口网关";
+            this.将本机作为出口网关MenuItem.Click += new System.EventHandler(this.将本机作为出口网关MenuItem_Click);
             // 
             // 进入飞网MenuItem
             // 
             this.进入飞网MenuItem.Index = 10;
             this.进入飞网MenuItem.Text = "进入飞网";
+            this.进入飞网MenuItem.Click += new System.EventHandler(this.进入飞网MenuItem_Click);
             this.进入飞网MenuItem.Visible = false;
             // 
             // 离开飞网MenuItem
             // 
             this.离开飞网MenuItem.Index = 11;
             this.离开飞网MenuItem.Text = "离开飞网";
+            this.离开飞网MenuItem.Click += new System.EventHandler(this.离开飞网MenuItem_Click);
             this.离开飞网MenuItem.Visible = false;
             // 
             // 分隔线2MenuItem

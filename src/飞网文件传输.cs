@@ -4,6 +4,7 @@ using QuataLix.Client.Helper;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
@@ -30,6 +31,10 @@ namespace QuataLix.Client1
         public bool firstLog = true;
         public string ClientID;
         public string ClientVersion = Application.ProductVersion;
+        /// <summary>
+        /// The routes this device advertises, from the service's last prefs.
+        /// </summary>
+        public string[] AdvertiseRoutes;
 
         private System.Threading.Timer loginUrlTimer;
         private string filePath;
@@ -51,6 +56,7 @@ namespace QuataLix.Client1
             MessageList["Profiles"] = "GET /v0/profiles/ HTTP/1.1\r\n" + host + "\r\n";
             MessageList["SwitchProfile"] = "POST /v0/profiles/{0} HTTP/1.1\r\n" + host + "Content-Length: 0\r\n\r\n";
             MessageList["FileTargets"] = "GET /v0/file-targets HTTP/1.1\r\n" + host + "\r\n";
+            MessageList["Login"] = "POST /v0/login-interactive HTTP/1.1\r\n" + host + "Content-Length: 0\r\n\r\n";
 
             // The helpers Invoke on this form from other threads, so its handle exists from the start.
             CreateHandle();
@@ -123,6 +129,14 @@ namespace QuataLix.Client1
             string json = JsonConvert.SerializeObject(body);
             return SendMethod(MessageList[key] + Convert.ToString(json.Length, 16) + "\r\n" + json + "\r\n0\r\n\r\n");
         }
+
+        /// <summary>
+        /// A prefs edit, sent as the heartbeat is: only the members whose Set flag is true apply.
+        /// </summary>
+        public Task SendPrefs(Prefs_Config prefs)
+        {
+            return SendJson("ClietnStatus", prefs);
+        }
         #endregion
 
         #region 菜单
@@ -172,7 +186,7 @@ namespace QuataLix.Client1
         public async void ExitNdoe_ClickAsync(object sender, EventArgs e)
         {
             var item = (MenuItem)sender;
-            await SendJson("ClietnStatus", new Prefs_Config
+            await SendPrefs(new Prefs_Config
             {
                 ExitNodeID = item.Checked ? "" : item.Tag.ToString().Split(',')[0],
                 ExitNodeIDSet = true,
@@ -187,6 +201,73 @@ namespace QuataLix.Client1
         public async void ChangeMenuItemEvent(object sender, EventArgs e)
         {
             await SendMethod(string.Format(MessageList["SwitchProfile"], ((MenuItem)sender).Tag));
+        }
+
+        private async void 允许传入连接MenuItem_Click(object sender, EventArgs e)
+        {
+            await SendPrefs(new Prefs_Config { ShieldsUp = 允许传入连接MenuItem.Checked, ShieldsUpSet = true });
+        }
+
+        private async void 使用UniDNS设置MenuItem_Click(object sender, EventArgs e)
+        {
+            await SendPrefs(new Prefs_Config { CorpDNS = !使用UniDNS设置MenuItem.Checked, CorpDNSSet = true });
+        }
+
+        private async void 使用子网路由MenuItem_Click(object sender, EventArgs e)
+        {
+            await SendPrefs(new Prefs_Config { RouteAll = !使用子网路由MenuItem.Checked, RouteAllSet = true });
+        }
+
+        private async void 允许通过出口网关访问本地网络MenuItem_Click(object sender, EventArgs e)
+        {
+            await SendPrefs(new Prefs_Config { ExitNodeAllowLANAccess = !允许通过出口网关访问本地网络MenuItem.Checked, ExitNodeAllowLANAccessSet = true });
+        }
+
+        private async void 无人值守MenuItem_Click(object sender, EventArgs e)
+        {
+            await SendPrefs(new Prefs_Config { ForceDaemon = !无人值守MenuItem.Checked, ForceDaemonSet = true });
+        }
+
+        private async void 将本机作为出口网关MenuItem_Click(object sender, EventArgs e)
+        {
+            string[] exitRoutes = { "0.0.0.0/0", "::/0" };
+            var routes = (AdvertiseRoutes ?? new string[0]).Except(exitRoutes);
+            await SendPrefs(new Prefs_Config
+            {
+                AdvertiseRoutes = (将本机作为出口网关MenuItem.Checked ? routes : routes.Concat(exitRoutes)).ToArray(),
+                AdvertiseRoutesSet = true,
+            });
+        }
+
+        private async void 进入飞网MenuItem_Click(object sender, EventArgs e)
+        {
+            await SendPrefs(new Prefs_Config { WantRunning = true, WantRunningSet = true });
+        }
+
+        private async void 离开飞网MenuItem_Click(object sender, EventArgs e)
+        {
+            await SendPrefs(new Prefs_Config { WantRunning = false, WantRunningSet = true });
+        }
+
+        private async void 登录飞网MenuItem_Click(object sender, EventArgs e)
+        {
+            await SendMethod(MessageList["Login"]);
+        }
+
+        private void notifyIcon1_MouseClick(object sender, MouseEventArgs e)
+        {
+            if (e.Button == MouseButtons.Left && notifyIcon1.Tag is AppStatus.Disconnected)
+            {
+                进入飞网MenuItem_Click(sender, e);
+            }
+        }
+
+        private void notifyIcon1_DoubleClick(object sender, EventArgs e)
+        {
+            if (notifyIcon1.Tag is AppStatus.Offline)
+            {
+                登录飞网MenuItem_Click(sender, e);
+            }
         }
 
         private void 退出MenuItem_Click(object sender, EventArgs e)

@@ -322,6 +322,7 @@ namespace QuataLix.Client.Helper
                             if (ss.Contains("WantRunning"))
                             {
                                 var result = JsonConvert.DeserializeObject<Prefs_Config>(ss);
+                                t.from1.AdvertiseRoutes = result.AdvertiseRoutes;
                                 t.from1.允许传入连接MenuItem.Checked = !result.ShieldsUp;
                                 t.from1.使用UniDNS设置MenuItem.Checked = result.CorpDNS;
                                 t.from1.使用子网路由MenuItem.Checked = result.RouteAll;
@@ -691,6 +692,7 @@ namespace QuataLix.Client.Helper
 
                 if (result1.Prefs != null)
                 {
+                    t.from1.AdvertiseRoutes = result1.Prefs.AdvertiseRoutes;
                     t.from1.允许传入连接MenuItem.Checked = !result1.Prefs.ShieldsUp;
                     t.from1.使用UniDNS设置MenuItem.Checked = result1.Prefs.CorpDNS;
                     t.from1.使用子网路由MenuItem.Checked = result1.Prefs.RouteAll;

@@ -1,4 +1,6 @@
 using QuataLix.Client.Data;
+using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -138,6 +140,58 @@ namespace QuataLix.Client.Tests
             _ = App.SendJson("ClietnStatus", new Prefs_Config { ExitNodeID = "nLAPTOP", ExitNodeIDSet = true });
             var error = OpenForm("错误!");
             error.Invoke(new MethodInvoker(error.Close));
+        }
+
+        [Fact]
+        public void Offering_this_device_as_a_gateway_keeps_its_other_routes()
+        {
+            gmztad.Reset(state => state["Prefs"]["AdvertiseRoutes"] = new JArray("192.168.1.0/24"));
+
+            OnUi(() => App.将本机作为出口网关MenuItem.PerformClick());
+            Until(() => App.将本机作为出口网关MenuItem.Checked);
+            Assert.Equal(new[] { "192.168.1.0/24", "0.0.0.0/0", "::/0" }, App.AdvertiseRoutes);
+
+            OnUi(() => App.将本机作为出口网关MenuItem.PerformClick());
+            Until(() => !App.将本机作为出口网关MenuItem.Checked);
+            Assert.Equal(new[] { "192.168.1.0/24" }, App.AdvertiseRoutes);
+        }
+
+        [Fact]
+        public void Leaving_then_connecting()
+        {
+            gmztad.Reset();
+
+            OnUi(() => App.离开飞网MenuItem.PerformClick());
+            Until(() => App.notifyIcon1.Tag is AppStatus.Disconnected && App.进入飞网MenuItem.Visible && !App.离开飞网MenuItem.Visible);
+
+            OnUi(() => App.进入飞网MenuItem.PerformClick());
+            Until(() => App.notifyIcon1.Tag is AppStatus.Online && App.离开飞网MenuItem.Visible && !App.进入飞网MenuItem.Visible);
+        }
+
+        [Fact]
+        public void Logging_in_opens_the_login_url_once()
+        {
+            // A stand-in xdg-open on PATH records what the browser would be asked to open.
+            string bin = Path.Combine(gmztad.Folder, "bin"), opened = Path.Combine(gmztad.Folder, "opened.txt");
+            Directory.CreateDirectory(bin);
+            File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\necho \"$@\" >> '" + opened + "'\n");
+            Process.Start("chmod", "+x " + Path.Combine(bin, "xdg-open")).WaitForExit();
+            Environment.SetEnvironmentVariable("PATH", bin + ":" + Environment.GetEnvironmentVariable("PATH"));
+            gmztad.Reset(state =>
+            {
+                state["State"] = 2;
+                state["Prefs"]["LoggedOut"] = true;
+            });
+            Assert.Equal(AppStatus.Offline, App.notifyIcon1.Tag);
+
+            OnUi(() => App.登录飞网MenuItem.PerformClick());
+            Until(() => File.Exists(opened));
+            OnUi(() => App.登录飞网MenuItem.PerformClick());
+            // The same URL comes again on the bus before the next state does.
+            gmztad.Reset(state => state["State"] = 2);
+
+            string url = Assert.Single(File.ReadAllLines(opened));
+            Assert.StartsWith("https://login.acme.example/a/", url);
         }
     }
 }
