@@ -313,6 +313,8 @@ namespace Gmztad
             }
             if (method == "POST" && path == "/v0/login-interactive")
             {
+                // A login asked for again while one is pending gets the same URL, until the state
+                // file is read again.
                 string url;
                 lock (gate)
                 {
