@@ -320,7 +320,7 @@ namespace Gmztad
                 {
                     url = pendingLogin = pendingLogin ?? state["Prefs"]["ControlURL"] + "/a/" + random.Next().ToString("x8") + random.Next().ToString("x8");
                 }
-                new Thread(() => Broadcast(new JObject { ["BrowseToURL"] = url })) { IsBackground = true }.Start();
+                Broadcast(new JObject { ["BrowseToURL"] = url });
                 return 200;
             }
             if (method == "GET" && path == "/v0/file-targets")
@@ -428,7 +428,7 @@ namespace Gmztad
                 state["NetMap"]["SelfNode"]["StableID"] = profile["NodeID"];
                 state["Prefs"]["Config"]["NodeID"] = profile["NodeID"];
             }
-            new Thread(() => Broadcast(Full())) { IsBackground = true }.Start();
+            Broadcast(Full());
             return 200;
         }
 

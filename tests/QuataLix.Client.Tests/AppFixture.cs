@@ -1,8 +1,10 @@
 using QuataLix.Client1;
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Windows.Forms;
 using QuataLix.Client.Helper;
 using Xunit;
 
@@ -25,6 +27,8 @@ namespace QuataLix.Client.Tests
         }
 
         public static 飞网文件传输 App => 飞网文件传输.from1;
+
+        public static string[] Names(Menu.MenuItemCollection items) => items.Cast<MenuItem>().Select(i => i.Text).ToArray();
 
         public static void OnUi(Action action)
         {

@@ -25,8 +25,6 @@ namespace QuataLix.Client.Tests
                 { ""StableID"": ""nBOB"", ""ComputedName"": ""bob-phone"", ""User"": ""1002"", ""Online"": true, ""Addresses"": [""100.64.0.5/32""], ""AllowedIPs"": [""100.64.0.5/32""] },
                 { ""StableID"": ""nOLD"", ""ComputedName"": ""old-pc"", ""User"": ""1001"", ""Online"": false, ""Addresses"": [""100.64.0.6/32""], ""AllowedIPs"": [""100.64.0.6/32""] } ] }";
 
-        static string[] Names(Menu.MenuItemCollection items) => items.Cast<MenuItem>().Select(i => i.Text).ToArray();
-
         [Fact]
         public void Running_state_with_a_netmap_fills_the_tray()
         {

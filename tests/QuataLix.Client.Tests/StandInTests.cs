@@ -24,8 +24,6 @@ namespace QuataLix.Client.Tests
             this.gmztad = gmztad;
         }
 
-        static string[] Names(Menu.MenuItemCollection items) => items.Cast<MenuItem>().Select(i => i.Text).ToArray();
-
         static Form OpenForm(string text)
         {
             Form form = null;
