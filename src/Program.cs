@@ -19,14 +19,18 @@ namespace QuataLix.Client
         {
             using (new Mutex(true, "QuataLix.Client.飞网", out bool createdNew))
             {
-                // Mono keeps a named mutex inside its own process, so a running first start is
-                // also found by its pipe.
-                if (!createdNew || FirstAppIsListening())
+                if (!createdNew)
                 {
                     if (args.Length > 0)
                     {
                         new FileNamePipeHelper().SendMessageToFirstApp(ToPipeMessage(args[0]));
                     }
+                    return;
+                }
+                // Mono keeps a named mutex inside its own process, so a running first start is
+                // also found by its pipe, and takes the file or link on that one connection.
+                if (HandedToFirstApp(args))
+                {
                     return;
                 }
 
@@ -49,20 +53,34 @@ namespace QuataLix.Client
             return File.Exists(argument) ? "pipe1" + Path.GetFullPath(argument) : "pipe2" + argument;
         }
 
-        private static bool FirstAppIsListening()
+        private static bool HandedToFirstApp(string[] args)
         {
+            var pipe = new NamedPipeClientStream(".", "GmztaFileSharing");
             try
             {
-                using (var pipe = new NamedPipeClientStream(".", "GmztaFileSharing"))
-                {
-                    pipe.Connect(200);
-                    return true;
-                }
+                pipe.Connect(200);
             }
             catch (Exception)
             {
+                pipe.Dispose();
                 return false;
             }
+            using (var writer = new StreamWriter(pipe))
+            {
+                try
+                {
+                    if (args.Length > 0)
+                    {
+                        writer.Write(ToPipeMessage(args[0]));
+                        writer.Flush();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("发送消息时出现异常: " + ex.Message);
+                }
+            }
+            return true;
         }
     }
 }

@@ -118,7 +118,9 @@ namespace QuataLix.Client.Tests
             string file = Path.Combine(gmztad.Folder, "报告.txt");
             File.WriteAllText(file, "飞网");
 
-            Program.Main(new[] { file });
+            // A second start as its own process, as a user starts it; there the mutex is not seen.
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "QuataLix.Client.exe");
+            Assert.True(Process.Start("mono", "\"" + exe + "\" \"" + file + "\"").WaitForExit(30000));
             Until(() => App.Visible && App.myDevice.Nodes.Count == 3);
             OnUi(() =>
             {
