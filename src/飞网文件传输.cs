@@ -175,7 +175,7 @@ namespace QuataLix.Client1
         {
             if (version != ClientVersion)
             {
-                notifyIcon1.ShowBalloonTip(3000, "发现新版本", "飞网服务版本为 " + version + "，请从 " + host + " 下载新版客户端。", ToolTipIcon.Info);
+                MessageBox.Show("飞网服务版本为 " + version + "，请从 " + host + " 下载新版客户端。", "发现新版本");
             }
         }
 

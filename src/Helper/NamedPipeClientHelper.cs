@@ -988,7 +988,7 @@ namespace QuataLix.Client.Helper
 
                 if (result1.ErrMessage != null && result1.ErrMessage.ToString().Contains("GotCommand: Version mismatch"))
                 {
-                    MessageBox.Show($"飞网客户端与服务版本不匹配,请重新下载或更新客户端！\r\n客户端版本:{result1.Version}\r\n服务端版本:{t.from1.ClientVersion}", "错误");
+                    MessageBox.Show($"飞网客户端与服务版本不匹配,请重新下载或更新客户端！\r\n客户端版本:{t.from1.ClientVersion}\r\n服务端版本:{result1.Version}", "错误");
                     // A version mismatch closes the pipe and stops processing of this message.
                     Dispose();
                     return;
@@ -1021,7 +1021,7 @@ namespace QuataLix.Client.Helper
                     var peer = netmap.Peers.Where(x => x.StableID == t.from1.出口网关MenuItem.MenuItems[i].Tag.ToString().Split(',')[0]).SingleOrDefault();
                     if (peer != null && peer.Online && peer.AllowedIPs.Contains("0.0.0.0/0"))
                     {
-                        break;
+                        continue;
                     }
                     removeExitNode.Add(t.from1.出口网关MenuItem.MenuItems[i].Name);
                 }

@@ -2,6 +2,7 @@ using QuataLix.Client1;
 using System;
 using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -43,6 +44,31 @@ namespace QuataLix.Client.Tests
                 Assert.True(watch.Elapsed.TotalSeconds < seconds, "timed out waiting");
                 Thread.Sleep(50);
             }
+        }
+
+        public static Form OpenForm(string text)
+        {
+            Form form = null;
+            Until(() =>
+            {
+                try
+                {
+                    form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == text && f.Visible);
+                }
+                catch (InvalidOperationException)
+                {
+                }
+                return form != null;
+            });
+            return form;
+        }
+
+        /// <summary>
+        /// The text of a message box; under Mono a message box is a form that keeps it here.
+        /// </summary>
+        public static string BoxText(Form box)
+        {
+            return (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
         }
 
         /// <summary>

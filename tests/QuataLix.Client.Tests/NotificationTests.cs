@@ -5,6 +5,7 @@ using System.IO.Pipes;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
 using static QuataLix.Client.Tests.AppFixture;
@@ -44,6 +45,39 @@ namespace QuataLix.Client.Tests
             Assert.Equal("100.64.0.5", App.授权设备MenuItem.MenuItems["Bob"].MenuItems[0].Tag);
             Assert.Equal(new[] { "gateway" }, Names(App.出口网关MenuItem.MenuItems));
             Assert.Equal("nGW,100.64.0.3/32", App.出口网关MenuItem.MenuItems[0].Tag);
+        }
+
+        [Fact]
+        public void A_second_gateway_that_goes_offline_leaves_the_gateway_menu()
+        {
+            var helper = new NamedPipeClientHelper();
+            string gateway2 = @"{ ""StableID"": ""nGW2"", ""ComputedName"": ""gateway2"", ""User"": ""1002"", ""Online"": true, ""Addresses"": [""100.64.0.7/32""], ""AllowedIPs"": [""100.64.0.7/32"", ""::7/128"", ""0.0.0.0/0""] }, ";
+            Feed(helper, @"{""State"": 6, " + NetMap.Replace(@"{ ""StableID"": ""nPRN""", gateway2 + @"{ ""StableID"": ""nPRN""") + "}");
+            Assert.Equal(new[] { "gateway", "gateway2" }, Names(App.出口网关MenuItem.MenuItems));
+
+            Feed(helper, @"{""State"": 6, " + NetMap.Replace(@"{ ""StableID"": ""nPRN""", gateway2.Replace("true", "false") + @"{ ""StableID"": ""nPRN""") + "}");
+            Assert.Equal(new[] { "gateway" }, Names(App.出口网关MenuItem.MenuItems));
+        }
+
+        [Fact]
+        public void Another_service_version_shows_the_update_notice_and_the_mismatch_box()
+        {
+            // Each box waits to be read, so the notification is fed from a thread of its own.
+            var fed = Task.Run(() => Feed(new NamedPipeClientHelper(), @"{""Version"": ""2.0.0"", ""Prefs"": { ""ControlURL"": ""https://login.acme.example"" }}"));
+            var update = OpenForm("发现新版本");
+            Assert.Contains("2.0.0", BoxText(update));
+            Assert.Contains("login.acme.example", BoxText(update));
+            update.Invoke(new MethodInvoker(update.Close));
+            fed.Wait();
+
+            Feed(new NamedPipeClientHelper(), @"{""Version"": """ + App.ClientVersion + @""", ""Prefs"": { ""ControlURL"": ""https://login.acme.example"" }}");
+            Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f.Text == "发现新版本");
+
+            fed = Task.Run(() => Feed(new NamedPipeClientHelper(), @"{""Version"": ""2.0.0"", ""ErrMessage"": ""GotCommand: Version mismatch""}"));
+            var mismatch = OpenForm("错误");
+            Assert.Contains("客户端版本:" + App.ClientVersion + "\r\n服务端版本:2.0.0", BoxText(mismatch));
+            mismatch.Invoke(new MethodInvoker(mismatch.Close));
+            fed.Wait();
         }
 
         [Fact]

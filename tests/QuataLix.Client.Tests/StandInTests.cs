@@ -24,23 +24,6 @@ namespace QuataLix.Client.Tests
             this.gmztad = gmztad;
         }
 
-        static Form OpenForm(string text)
-        {
-            Form form = null;
-            Until(() =>
-            {
-                try
-                {
-                    form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == text && f.Visible);
-                }
-                catch (System.InvalidOperationException)
-                {
-                }
-                return form != null;
-            });
-            return form;
-        }
-
         [Fact]
         public void The_tray_goes_online_and_fills_the_network()
         {
