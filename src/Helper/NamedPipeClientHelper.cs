@@ -48,12 +48,15 @@ namespace QuataLix.Client.Helper
                 t.from1.StopThread();
                 //读取
                 _ = SendMonitorMessage(t.from1.MessageList["LoadMessageChunked"]).Result;
+                // The tray and its menus belong to the UI thread, so readers hand their changes to it.
+                t.from1.Invoke(new MethodInvoker(delegate () {
                 t.from1.登录飞网MenuItem.Enabled = true;
                 t.from1.功能选项MenuItem.Enabled = true;
                 t.from1.代理模式MenuItem.Enabled = true;
                 t.from1.notifyIcon1.Icon = Client.Properties.Resources.离线;
                 t.from1.notifyIcon1.Text = "双击登录飞网";
                 t.from1.notifyIcon1.Tag = AppStatus.Offline;
+                }));
                 if (t.from1.taskMonitorMagess != null)
                 {
                     t.from1.taskMonitorMagess.Dispose();
@@ -234,6 +237,7 @@ namespace QuataLix.Client.Helper
                             //判断结果中是否包含PeerAPIURL字符,得到设备信息
                             Encoding Encode = Encoding.UTF8;
                             string ss = Encode.GetString(bytes2.Slice(0, isContentLength).ToArray());
+                            t.from1.Invoke(new MethodInvoker(delegate () {
 
                             if (ss.Contains("PeerAPIURL"))
                             {
@@ -460,6 +464,7 @@ namespace QuataLix.Client.Helper
                                     Console.WriteLine("出错啦" + ss);
                                 }
                             }
+                            }));
                         }
                     }
                     {
@@ -531,7 +536,7 @@ namespace QuataLix.Client.Helper
                             else
                             {
                                 string str = Encoding.UTF8.GetString(source.Slice(0, bodyLength).ToArray());
-                                resolving_Info(str);
+                                t.from1.Invoke(new Action<string>(resolving_Info), str);
                                 source = source.Slice(bodyLength);
                             }
                         }
@@ -550,7 +555,7 @@ namespace QuataLix.Client.Helper
                             // Joins the stored head of the chunk with the owed remainder, so
                             // resolving_Info sees the whole JSON chunk only once.
                             bufferMessage = bufferMessage + Encoding.UTF8.GetString(source.Slice(0, length).ToArray());
-                            resolving_Info(bufferMessage);
+                            t.from1.Invoke(new Action<string>(resolving_Info), bufferMessage);
                             source = source.Slice(length);
                             // Resetting length to 0 makes the next loop pass read a new hex length
                             // line instead of more owed bytes.

@@ -140,15 +140,21 @@ namespace QuataLix.Client.Tests
         }
 
         [Fact]
-        public void Leaving_then_connecting()
+        public void Leaving_then_connecting_again_and_again()
         {
             gmztad.Reset();
 
-            OnUi(() => App.离开飞网MenuItem.PerformClick());
-            Until(() => App.notifyIcon1.Tag is AppStatus.Disconnected && App.进入飞网MenuItem.Visible && !App.离开飞网MenuItem.Visible);
+            // Again and again, as a user does; under a tray (trayer) the icon is painted while it changes.
+            for (int round = 0; round < 5; round++)
+            {
+                OnUi(() => App.离开飞网MenuItem.PerformClick());
+                Until(() => App.notifyIcon1.Tag is AppStatus.Disconnected && App.进入飞网MenuItem.Visible && !App.离开飞网MenuItem.Visible
+                    && App.notifyIcon1.Icon == Properties.Resources.离线);
 
-            OnUi(() => App.进入飞网MenuItem.PerformClick());
-            Until(() => App.notifyIcon1.Tag is AppStatus.Online && App.离开飞网MenuItem.Visible && !App.进入飞网MenuItem.Visible);
+                OnUi(() => App.进入飞网MenuItem.PerformClick());
+                Until(() => App.notifyIcon1.Tag is AppStatus.Online && App.离开飞网MenuItem.Visible && !App.进入飞网MenuItem.Visible
+                    && App.notifyIcon1.Icon == Properties.Resources.在线);
+            }
         }
 
         [Fact]
