@@ -127,7 +127,7 @@ namespace QuataLix.Client1
         public Task SendJson(string key, object body)
         {
             string json = JsonConvert.SerializeObject(body);
-            return SendMethod(MessageList[key] + Convert.ToString(json.Length, 16) + "\r\n" + json + "\r\n0\r\n\r\n");
+            return SendMethod(MessageList[key] + Convert.ToString(System.Text.Encoding.UTF8.GetByteCount(json), 16) + "\r\n" + json + "\r\n0\r\n\r\n");
         }
 
         /// <summary>

@@ -40,7 +40,7 @@ namespace QuataLix.Client.Helper
                                          
                                         var neetBody = new TrustUrlClass(message.Substring(5));
                                         var body = Newtonsoft.Json.JsonConvert.SerializeObject(neetBody);
-                                        var bodyLen = Convert.ToString(body.Length, 16);
+                                        var bodyLen = Convert.ToString(System.Text.Encoding.UTF8.GetByteCount(body), 16);
                                         NamedPipeClientHelper nc = new NamedPipeClientHelper();
                                         nc.BuildSend();
                                         await nc.SendMessage(飞网文件传输.from1.MessageList["Verify_Deeplink"] + bodyLen + "\r\n" +

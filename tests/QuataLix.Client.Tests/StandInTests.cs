@@ -83,9 +83,10 @@ namespace QuataLix.Client.Tests
         {
             gmztad.Reset();
 
-            Program.Main(new[] { "feiwang://v1/sign?nk=nodekey:abc123&tp=tlpub:def456&dn=phone&os=android&em=bob%40acme.example" });
+            Program.Main(new[] { "feiwang://v1/sign?nk=nodekey:abc123&tp=tlpub:def456&dn=张三的手机&os=android&em=bob%40acme.example" });
             var trust = (TrustFrom)OpenForm("飞网零信任");
             Assert.Contains("bob@acme.example", trust.设备信息Label.Text);
+            Assert.Contains("设备名称：张三的手机", trust.设备信息Label.Text);
             trust.Invoke(new MethodInvoker(() => trust.签名Button.PerformClick()));
             Until(() => gmztad.Output.Contains("signed nodekey:abc123 tlpub:def456") && !trust.Visible);
 
