@@ -39,12 +39,7 @@ namespace QuataLix.Client.Helper
                                     {
                                          
                                         var neetBody = new TrustUrlClass(message.Substring(5));
-                                        var body = Newtonsoft.Json.JsonConvert.SerializeObject(neetBody);
-                                        var bodyLen = Convert.ToString(System.Text.Encoding.UTF8.GetByteCount(body), 16);
-                                        NamedPipeClientHelper nc = new NamedPipeClientHelper();
-                                        nc.BuildSend();
-                                        await nc.SendMessage(飞网文件传输.from1.MessageList["Verify_Deeplink"] + bodyLen + "\r\n" +
-                                            body + "\r\n0\r\n\r\n");
+                                        await 飞网文件传输.from1.SendJson("Verify_Deeplink", neetBody);
                                     }
                                     else
                                     {
