@@ -98,7 +98,7 @@ namespace QuataLix.Client.Helper
         /// </summary>
         public async Task SendMessage(string Uri)
         {
-            byte[] bytes = Encoding.Default.GetBytes(Uri);
+            byte[] bytes = Encoding.UTF8.GetBytes(Uri);
             await pipe.WriteAsync(bytes, 0, bytes.Length);
             await Task.Run(ReadSendMessage);
         }
