@@ -65,21 +65,7 @@ namespace QuataLix.Client
                 pipe.Dispose();
                 return false;
             }
-            using (var writer = new StreamWriter(pipe))
-            {
-                try
-                {
-                    if (args.Length > 0)
-                    {
-                        writer.Write(ToPipeMessage(args[0]));
-                        writer.Flush();
-                    }
-                }
-                catch (Exception ex)
-                {
-                    MessageBox.Show("发送消息时出现异常: " + ex.Message);
-                }
-            }
+            FileNamePipeHelper.WriteToFirstApp(pipe, args.Length > 0 ? ToPipeMessage(args[0]) : "");
             return true;
         }
     }

@@ -71,6 +71,25 @@ namespace QuataLix.Client.Helper
             return this.serverStream.WaitForConnectionAsync();
         }
 
+        /// <summary>
+        /// Writes the message on a connected GmztaFileSharing pipe, then closes it.
+        /// </summary>
+        public static void WriteToFirstApp(NamedPipeClientStream pipeClient, string message)
+        {
+            using (StreamWriter writer = new StreamWriter(pipeClient))
+            {
+                try
+                {
+                    writer.Write(message);
+                    writer.Flush();
+                }
+                catch (Exception ex)
+                {
+                    System.Windows.Forms.MessageBox.Show("发送消息时出现异常: " + ex.Message);
+                }
+            }
+        }
+
         //发送信息
         public void SendMessageToFirstApp(string message)
         {
@@ -82,18 +101,7 @@ namespace QuataLix.Client.Helper
 
                     if (pipeClient.IsConnected)
                     {
-                        using (StreamWriter writer = new StreamWriter(pipeClient))
-                        {
-                            try
-                            {
-                                writer.Write(message);
-                                writer.Flush();
-                            }
-                            catch (Exception ex)
-                            {
-                                System.Windows.Forms.MessageBox.Show("发送消息时出现异常: " + ex.Message);
-                            }
-                        }
+                        WriteToFirstApp(pipeClient, message);
                     }
                     else
                     {
