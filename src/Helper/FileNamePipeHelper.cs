@@ -51,8 +51,9 @@ namespace QuataLix.Client.Helper
                     }
 
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    System.Windows.Forms.MessageBox.Show("接收消息时出现异常: " + ex.Message);
                 }
                 finally
                 {

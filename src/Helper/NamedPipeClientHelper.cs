@@ -27,6 +27,8 @@ namespace QuataLix.Client.Helper
 
 
         private bool isSplitMessage;
+        // One char a byte, so the part of a chunk that one read holds is kept as its bytes.
+        private static readonly Encoding Latin1 = Encoding.GetEncoding(28591);
 
         private bool updateCheck = true;
         public string usingExitNode = "";
@@ -131,15 +133,21 @@ namespace QuataLix.Client.Helper
                         TimeSpan timeouts = TimeSpan.FromSeconds(3);  
                         var readTask = pipe.ReadAsync(bufferBytes, 0, bufferBytes.Length);  
                         // WaitAny is bounded to 3 seconds, so a silent service does not hold this
-                        // reader forever. On timeout the pending ReadAsync is left running and the
-                        // loop ends.
+                        // reader forever. On timeout the pipe is closed, which ends the pending
+                        // ReadAsync before it takes any more bytes, and the loop ends.
                         int index = Task.WaitAny(new Task[] { readTask }, timeouts);  
                         if (index == -1)  
                         {  
                             // 如果WaitAny的返回值是-1，表示超时  
+                            Dispose();
                             break;  
                         }  
                         int length = readTask.Result;
+                        // A return of 0 means the service closed the watch, and the loop ends.
+                        if (length == 0)
+                        {
+                            break;
+                        }
                         if (length > 0)
                         {
                             bytes2 = bufferBytes.AsSpan().Slice(0, length);
@@ -229,14 +237,17 @@ namespace QuataLix.Client.Helper
 
                         if (httpRequest._headers.GetValues("Content-Length") != null)
                         {
-                            // The + 2 takes in the CRLF after the body. Content-Length 40 reads 42
-                            // bytes, and a body cut short by a read under 42 bytes throws in Slice
-                            // and the reply is dropped.
-                            isContentLength = Int32.Parse(httpRequest._headers.GetValues("Content-Length")[0]) + 2;
+                            // A body split over reads is read on until its Content-Length bytes are
+                            // all in; a CRLF after the body is not counted.
+                            isContentLength = Int32.Parse(httpRequest._headers.GetValues("Content-Length")[0]);
+                            while (bytes.Length < isContentLength && (length = pipe.ReadAsync(bufferBytes, 0, bufferBytes.Length).Result) > 0)
+                            {
+                                bytes = bytes.Concat(bufferBytes.Take(length)).ToArray();
+                            }
 
                             //判断结果中是否包含PeerAPIURL字符,得到设备信息
                             Encoding Encode = Encoding.UTF8;
-                            string ss = Encode.GetString(bytes2.Slice(0, isContentLength).ToArray());
+                            string ss = Encode.GetString(bytes, 0, Math.Min(isContentLength, bytes.Length));
                             t.from1.Invoke(new MethodInvoker(delegate () {
 
                             if (ss.Contains("PeerAPIURL"))
@@ -309,9 +320,9 @@ namespace QuataLix.Client.Helper
                                 dynamic json = JObject.Parse(ss);
                                 if (json != null && json.Error != null)
                                 {
-                                    MessageBox.Show((string)json.Error, "错误!");
                                     // MessageBox.Show only returns once its box is closed, so this
-                                    // loop runs after that.
+                                    // loop is posted before it and runs while the box is open.
+                                    t.from1.BeginInvoke(new MethodInvoker(delegate () {
                                     foreach (var item in Application.OpenForms)
                                     {
                                         if (((Form)item).Text == "错误!")
@@ -320,6 +331,8 @@ namespace QuataLix.Client.Helper
                                             break;
                                         }
                                     }
+                                    }));
+                                    MessageBox.Show((string)json.Error, "错误!");
                                 }
                             }
 
@@ -503,9 +516,11 @@ namespace QuataLix.Client.Helper
         /// Decodes a chunked body where each chunk is a hex length line followed by that many
         /// bytes. length carries the bytes still owed to a chunk that ran past the end of this
         /// read, and it is 0 when the next thing in source is a length line. A complete chunk goes
-        /// to resolving_Info. A partial chunk is returned as text for the caller to keep as
-        /// bufferMessage. Example: the line "1a" followed by 10 bytes sets length to 26 - 10 = 16
-        /// and returns those 10 bytes as text.
+        /// to resolving_Info. A partial chunk, or a length line cut by the end of the read, is
+        /// returned as its bytes (one Latin1 char a byte) for the caller to keep as bufferMessage,
+        /// and is decoded only once whole, so a character split by a read stays whole. Example:
+        /// the line "1a" followed by 10 bytes sets length to 26 - 10 = 16 and returns those 10
+        /// bytes.
         /// </summary>
         public string SplitBody(Span<byte> source,ref int length,ref string bufferMessage)
         {
@@ -516,6 +531,16 @@ namespace QuataLix.Client.Helper
                 {
                     if (length == 0)
                     {
+                        // A length line cut by the end of the last read is read again with this one.
+                        if (!string.IsNullOrEmpty(bufferMessage))
+                        {
+                            source = Latin1.GetBytes(bufferMessage).Concat(source.ToArray()).ToArray();
+                            bufferMessage = "";
+                        }
+                        if (source.IndexOf((byte)0x0a) < 0)
+                        {
+                            return Latin1.GetString(source.ToArray());
+                        }
                         String strLength = readLine(source, out res);
                         source = source.Slice(res);
                         //解释
@@ -531,7 +556,7 @@ namespace QuataLix.Client.Helper
                                 // Only the tail of a split chunk leaves through the return value.
                                 // The caller stores it and passes it back through bufferMessage so
                                 // it can be joined with the rest on a later call.
-                                return Encoding.UTF8.GetString(source.Slice(0, source.Length).ToArray());
+                                return Latin1.GetString(source.Slice(0, source.Length).ToArray());
                             }
                             else
                             {
@@ -548,14 +573,14 @@ namespace QuataLix.Client.Helper
                             //长度减少
                             length = length - source.Length;
                             // A chunk over three or more reads keeps the head stored so far.
-                            return bufferMessage + Encoding.UTF8.GetString(source.Slice(0, source.Length).ToArray());
+                            return bufferMessage + Latin1.GetString(source.Slice(0, source.Length).ToArray());
                         }
                         else
                         {
                             // Joins the stored head of the chunk with the owed remainder, so
                             // resolving_Info sees the whole JSON chunk only once.
-                            bufferMessage = bufferMessage + Encoding.UTF8.GetString(source.Slice(0, length).ToArray());
-                            t.from1.Invoke(new Action<string>(resolving_Info), bufferMessage);
+                            bufferMessage = bufferMessage + Latin1.GetString(source.Slice(0, length).ToArray());
+                            t.from1.Invoke(new Action<string>(resolving_Info), Encoding.UTF8.GetString(Latin1.GetBytes(bufferMessage)));
                             source = source.Slice(length);
                             // Resetting length to 0 makes the next loop pass read a new hex length
                             // line instead of more owed bytes.
@@ -707,9 +732,11 @@ namespace QuataLix.Client.Helper
                     //本机作为出口网关
                     if (result1.Prefs.AdvertiseRoutes != null && result1.Prefs.AdvertiseRoutes.Contains("0.0.0.0/0"))
                     {
-                        // This only ever sets the check. A later message without the default route
-                        // does not clear it here.
                         t.from1.将本机作为出口网关MenuItem.Checked = true;
+                    }
+                    else
+                    {
+                        t.from1.将本机作为出口网关MenuItem.Checked = false;
                     }
 
                     //客户端ExitNode为null,异常

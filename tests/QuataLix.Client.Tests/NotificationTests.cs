@@ -80,49 +80,118 @@ namespace QuataLix.Client.Tests
             fed.Wait();
         }
 
-        [Fact]
-        public void Waiting_stopped_and_logged_out_states_set_the_tray()
+        /// <summary>
+        /// Runs test against a gmztad pipe of the test's own; the monitor stays off meanwhile,
+        /// unless the client itself starts it again.
+        /// </summary>
+        static void WithService(Action<NamedPipeServerStream, Task> test)
         {
-            // The monitor stays off while this test holds the gmztad pipe name; state 2 applies
-            // only on a connected pipe.
             App.StopThread();
             Thread.Sleep(700);
             try
             {
                 using (var server = new NamedPipeServerStream("ProtectedPrefix\\Administrators\\Pellerel\\gmztad", PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous))
                 {
-                    var accepted = server.WaitForConnectionAsync();
-                    var helper = new NamedPipeClientHelper();
-                    helper.BuildSend();
-                    accepted.Wait();
-
-                    Feed(helper, @"{""State"": 3}");
-                    Assert.Equal(AppStatus.Online, App.notifyIcon1.Tag);
-                    Assert.Equal("待批准设备", App.notifyIcon1.Text);
-                    Assert.True(App.待批准入网MenuItem.Visible);
-                    Assert.False(App.授权设备MenuItem.Enabled);
-                    Assert.False(App.出口网关MenuItem.Enabled);
-
-                    Feed(helper, @"{""State"": 4}");
-                    Assert.Equal(AppStatus.Disconnected, App.notifyIcon1.Tag);
-                    Assert.Equal("点击连接飞网", App.notifyIcon1.Text);
-                    Assert.True(App.进入飞网MenuItem.Visible);
-                    Assert.False(App.离开飞网MenuItem.Visible);
-
-                    Feed(helper, @"{""State"": 2}");
-                    Assert.Equal(AppStatus.Offline, App.notifyIcon1.Tag);
-                    Assert.Same(Properties.Resources.离线, App.notifyIcon1.Icon);
-                    Assert.Equal("双击登录飞网", App.notifyIcon1.Text);
-                    Assert.False(App.当前网络名MenuItem.Visible);
-                    Assert.False(App.待批准入网MenuItem.Visible);
-                    Assert.True(App.firstLog);
-                    helper.Dispose();
+                    test(server, server.WaitForConnectionAsync());
                 }
             }
             finally
             {
-                App.StartThread();
+                if (App.cancellationTokenSource == null)
+                {
+                    App.StartThread();
+                }
             }
+        }
+
+        [Fact]
+        public void Waiting_stopped_and_logged_out_states_set_the_tray()
+        {
+            // State 2 applies only on a connected pipe.
+            WithService((server, accepted) =>
+            {
+                var helper = new NamedPipeClientHelper();
+                helper.BuildSend();
+                accepted.Wait();
+
+                Feed(helper, @"{""State"": 3}");
+                Assert.Equal(AppStatus.Online, App.notifyIcon1.Tag);
+                Assert.Equal("待批准设备", App.notifyIcon1.Text);
+                Assert.True(App.待批准入网MenuItem.Visible);
+                Assert.False(App.授权设备MenuItem.Enabled);
+                Assert.False(App.出口网关MenuItem.Enabled);
+
+                Feed(helper, @"{""State"": 4}");
+                Assert.Equal(AppStatus.Disconnected, App.notifyIcon1.Tag);
+                Assert.Equal("点击连接飞网", App.notifyIcon1.Text);
+                Assert.True(App.进入飞网MenuItem.Visible);
+                Assert.False(App.离开飞网MenuItem.Visible);
+
+                Feed(helper, @"{""State"": 2}");
+                Assert.Equal(AppStatus.Offline, App.notifyIcon1.Tag);
+                Assert.Same(Properties.Resources.离线, App.notifyIcon1.Icon);
+                Assert.Equal("双击登录飞网", App.notifyIcon1.Text);
+                Assert.False(App.当前网络名MenuItem.Visible);
+                Assert.False(App.待批准入网MenuItem.Visible);
+                Assert.True(App.firstLog);
+                helper.Dispose();
+            });
+        }
+
+        [Fact]
+        public void A_reply_over_two_reads_with_no_CRLF_after_it_is_read_whole()
+        {
+            WithService((server, accepted) =>
+            {
+                var sent = App.SendMethod(App.MessageList["Login"]);
+                accepted.Wait();
+                byte[] body = Encoding.UTF8.GetBytes(@"{""Error"": ""登录被拒绝""}");
+                byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 500 Internal Server Error\r\nContent-Length: " + body.Length + "\r\n\r\n");
+                server.Write(head, 0, head.Length);
+                server.Write(body, 0, 12);
+                server.Flush();
+                Thread.Sleep(300);
+                server.Write(body, 12, body.Length - 12);
+
+                var error = OpenForm("错误!");
+                Assert.Equal("登录被拒绝", BoxText(error));
+                error.Invoke(new MethodInvoker(error.Close));
+                Assert.True(sent.Wait(5000));
+            });
+        }
+
+        [Fact]
+        public void A_watch_that_ends_or_falls_silent_lets_the_monitor_try_again()
+        {
+            WithService((server, accepted) =>
+            {
+                Task.Run(() => new NamedPipeClientHelper().Build());
+                accepted.Wait();
+                var request = new StringBuilder();
+                while (!request.ToString().EndsWith("\r\n\r\n"))
+                {
+                    request.Append((char)server.ReadByte());
+                }
+                // The service closes the watch after its head.
+                byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nTransfer-Encoding: chunked\r\n\r\n");
+                server.Write(head, 0, head.Length);
+                server.Disconnect();
+                Until(() => App.cancellationTokenSource != null, 5);
+            });
+            WithService((server, accepted) =>
+            {
+                Task.Run(() => new NamedPipeClientHelper().Build());
+                accepted.Wait();
+                // The service takes the watch request and then says nothing.
+                var closed = Task.Run(() =>
+                {
+                    while (server.Read(new byte[4096], 0, 4096) > 0)
+                    {
+                    }
+                });
+                Assert.True(closed.Wait(8000), "the silent watch was left open");
+                Until(() => App.cancellationTokenSource != null);
+            });
         }
 
         [Fact]
@@ -168,6 +237,17 @@ namespace QuataLix.Client.Tests
             Assert.Null(buffer);
             Assert.Equal(0, length);
             Assert.Equal(AppStatus.Online, App.notifyIcon1.Tag);
+
+            // Reads that end inside a length line, inside a character and inside a chunk's CRLF.
+            json = @"{""State"": 6, " + NetMap.Replace("office-pc.acme.fw.", "office-pc.总部.fw.") + "}";
+            all = Encoding.UTF8.GetBytes(Encoding.UTF8.GetByteCount(json).ToString("x") + "\r\n" + json + "\r\n" + "0\r\n\r\n");
+            int character = Array.IndexOf(all, Encoding.UTF8.GetBytes("总")[0]) + 1, crlf = all.Length - 6;
+            foreach (var (start, end) in new[] { (0, 1), (1, character), (character, crlf), (crlf, all.Length) })
+            {
+                buffer = helper.SplitBody(all.AsSpan(start, end - start), ref length, ref buffer);
+            }
+            Assert.Equal("当前网络：总部", App.当前网络名MenuItem.Text);
+            Assert.Null(buffer);
         }
     }
 }

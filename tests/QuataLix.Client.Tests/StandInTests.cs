@@ -43,7 +43,6 @@ namespace QuataLix.Client.Tests
             gmztad.Reset(state => state["Prefs"]["AdvertiseRoutes"] = new JArray("0.0.0.0/0", "::/0"));
             Assert.True(App.将本机作为出口网关MenuItem.Checked);
 
-            // Only the heartbeat's prefs reply clears this check; the notification never does.
             gmztad.Reset(state =>
             {
                 state["Prefs"]["ShieldsUp"] = true;
