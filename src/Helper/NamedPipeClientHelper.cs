@@ -143,11 +143,6 @@ namespace QuataLix.Client.Helper
                             break;  
                         }  
                         int length = readTask.Result;
-                        // A return of 0 means the service closed the watch, and the loop ends.
-                        if (length == 0)
-                        {
-                            break;
-                        }
                         if (length > 0)
                         {
                             bytes2 = bufferBytes.AsSpan().Slice(0, length);
@@ -177,6 +172,11 @@ namespace QuataLix.Client.Helper
                             }
 
                             disContinue = SplitBody(bytes2, ref contentLengthSum, ref disContinue);
+                        }
+                        else
+                        {
+                            // A return of 0 means the service closed the watch, and the loop ends.
+                            break;
                         }
                     }
                     catch (Exception ex) { }
