@@ -27,7 +27,7 @@ namespace QuataLix.Client1
         public Dictionary<string, string> MessageList = new Dictionary<string, string>();
 
         public CancellationTokenSource cancellationTokenSource;
-        public Task taskMonitorMagess;
+        public Task taskMonitorMessage;
         public bool firstLog = true;
         public string ClientID;
         public string ClientVersion = Application.ProductVersion;
@@ -50,7 +50,7 @@ namespace QuataLix.Client1
             const string chunked = host + "Content-Type: application/json\r\nTransfer-Encoding: chunked\r\n\r\n";
             MessageList["LoadMessage"] = "GET /v0/watch HTTP/1.1\r\n";
             MessageList["LoadMessageChunked"] = host + "\r\n";
-            MessageList["ClietnStatus"] = "PATCH /v0/prefs HTTP/1.1\r\n" + chunked;
+            MessageList["ClientStatus"] = "PATCH /v0/prefs HTTP/1.1\r\n" + chunked;
             MessageList["Verify_Deeplink"] = "POST /v0/verify-deeplink HTTP/1.1\r\n" + chunked;
             MessageList["Sign"] = "POST /v0/sign HTTP/1.1\r\n" + chunked;
             MessageList["Profiles"] = "GET /v0/profiles/ HTTP/1.1\r\n" + host + "\r\n";
@@ -115,7 +115,7 @@ namespace QuataLix.Client1
             {
                 helper.Dispose();
             }
-            if (message.StartsWith(MessageList["ClietnStatus"]))
+            if (message.StartsWith(MessageList["ClientStatus"]))
             {
                 await SendMethod(MessageList["Profiles"]);
             }
@@ -135,7 +135,7 @@ namespace QuataLix.Client1
         /// </summary>
         public Task SendPrefs(Prefs_Config prefs)
         {
-            return SendJson("ClietnStatus", prefs);
+            return SendJson("ClientStatus", prefs);
         }
         #endregion
 
@@ -171,7 +171,7 @@ namespace QuataLix.Client1
             登录飞网MenuItem.Tag = null;
         }
 
-        public void Loadupdate_check(string version, string host)
+        public void LoadUpdateCheck(string version, string host)
         {
             if (version != ClientVersion)
             {
@@ -183,7 +183,7 @@ namespace QuataLix.Client1
         /// A gateway item's Tag is "StableID,address": choosing it sets that exit gateway, and
         /// choosing the checked one clears it.
         /// </summary>
-        public async void ExitNdoe_ClickAsync(object sender, EventArgs e)
+        public async void ExitNode_ClickAsync(object sender, EventArgs e)
         {
             var item = (MenuItem)sender;
             await SendPrefs(new Prefs_Config
@@ -287,11 +287,11 @@ namespace QuataLix.Client1
         /// <summary>
         /// Shows the window for the file at path and asks gmztad for the devices it can go to.
         /// </summary>
-        public Task listFIleAsync(string path)
+        public Task ListFileAsync(string path)
         {
             if (InvokeRequired)
             {
-                return (Task)Invoke(new Func<Task>(() => listFIleAsync(path)));
+                return (Task)Invoke(new Func<Task>(() => ListFileAsync(path)));
             }
             filePath = path;
             文件Label.Text = "发送文件：" + Path.GetFileName(path);

@@ -32,7 +32,7 @@ namespace QuataLix.Client.Helper
                             switch (message.Substring(0, 5))
                             {
                                 case "pipe1":
-                                    飞网文件传输.from1.listFIleAsync(message.Substring(5));
+                                    飞网文件传输.from1.ListFileAsync(message.Substring(5));
                                     break;
                                 case "pipe2":
                                     if((AppStatus)飞网文件传输.from1.notifyIcon1.Tag==AppStatus.Online)

@@ -59,13 +59,13 @@ namespace QuataLix.Client.Helper
                 t.from1.notifyIcon1.Text = "双击登录飞网";
                 t.from1.notifyIcon1.Tag = AppStatus.Offline;
                 }));
-                if (t.from1.taskMonitorMagess != null)
+                if (t.from1.taskMonitorMessage != null)
                 {
-                    t.from1.taskMonitorMagess.Dispose();
+                    t.from1.taskMonitorMessage.Dispose();
                 }
                 // The previous reader task is disposed before its replacement starts, so one
                 // ReadMessage loop owns reads on this pipe.
-                t.from1.taskMonitorMagess = System.Threading.Tasks.Task.Run(ReadMessage);
+                t.from1.taskMonitorMessage = System.Threading.Tasks.Task.Run(ReadMessage);
             }
 
             return pipe;
@@ -699,7 +699,7 @@ namespace QuataLix.Client.Helper
                     // Only the ControlURL host is passed on. An invalid ControlURL throws and goes
                     // to the catch below.
                     Uri uri = new System.Uri(result1.Prefs.ControlURL);
-                     t.from1.Loadupdate_check(result1.Version, uri.Host);
+                     t.from1.LoadUpdateCheck(result1.Version, uri.Host);
                     updateCheck = false;
 
                 }
@@ -717,7 +717,7 @@ namespace QuataLix.Client.Helper
                     // header, and the chunked terminator follows. jsons.Length counts chars, which
                     // matches the byte count only for ASCII text.
                     string descStringLength = Convert.ToString(jsons.Length, 16);
-                    await t.from1.SendMethod(t.from1.MessageList["ClietnStatus"] + descStringLength + "\r\n" + jsons + "\r\n0\r\n\r\n");
+                    await t.from1.SendMethod(t.from1.MessageList["ClientStatus"] + descStringLength + "\r\n" + jsons + "\r\n0\r\n\r\n");
                 }
 
                 if (result1.Prefs != null)
@@ -992,7 +992,7 @@ namespace QuataLix.Client.Helper
 
                         // Stale gateways and devices are pruned before online peers are added
                         // again, so entries that are still valid are updated in place.
-                        LoadRemoeveExitNode(result1.NetMap);
+                        LoadRemoveExitNode(result1.NetMap);
                         foreach (var peer in result1.NetMap.Peers)
                         {
                             if (peer.Online)
@@ -1041,7 +1041,7 @@ namespace QuataLix.Client.Helper
             }
         }
 
-        private void LoadRemoeveExitNode(Netmap netmap)
+        private void LoadRemoveExitNode(Netmap netmap)
         {
             List<string> removeExitNode = new List<string>();
             for (int i = 0; i < t.from1.出口网关MenuItem.MenuItems.Count; i++)
@@ -1136,7 +1136,7 @@ namespace QuataLix.Client.Helper
                             // The Tag keeps the StableID and the first allowed prefix, and other
                             // methods split it back apart at the comma.
                             title1.Tag = item.StableID + "," + item.AllowedIPs[0];
-                            title1.Click += new EventHandler(t.from1.ExitNdoe_ClickAsync);
+                            title1.Click += new EventHandler(t.from1.ExitNode_ClickAsync);
                             if (item.StableID == usingExitNode)
                             {
                                 title1.Checked = true;
@@ -1246,7 +1246,7 @@ namespace QuataLix.Client.Helper
 #endregion
 #endregion
         #region 检查时间戳
-        public long ToUnixTimeSeconds()
+        public long ToUnixTimeMilliseconds()
         {
             return (long)(DateTimeOffset.Now.ToUniversalTime() - new DateTimeOffset(1970, 1, 1, 0, 0, 0, TimeSpan.Zero)).TotalMilliseconds;
         }

@@ -11,7 +11,7 @@ namespace QuataLix.Client.Helper
 {
     public class PrefsHelper
     {
-        public Prefs_Config ReadPrefs1()
+        public Prefs_Config ReadPrefs()
         {
             
             JObject obj1;

@@ -26,7 +26,7 @@ namespace QuataLix.Client.Tests
         }
 
         [Fact]
-        public void ReadPrefs1_follows_the_current_key_to_the_prefs()
+        public void ReadPrefs_follows_the_current_key_to_the_prefs()
         {
             // On Linux the fixed Windows path is a file name in the working directory.
             string path = Path.Combine(Environment.CurrentDirectory, "C:\\ProgramData\\Pellerel\\server-state.conf");
@@ -40,7 +40,7 @@ namespace QuataLix.Client.Tests
             }.ToString());
             try
             {
-                var prefs = new PrefsHelper().ReadPrefs1();
+                var prefs = new PrefsHelper().ReadPrefs();
                 Assert.Equal("https://new.example", prefs.ControlURL);
                 Assert.True(prefs.WantRunning);
                 Assert.Equal("nSELF2", prefs.Config.NodeID);
