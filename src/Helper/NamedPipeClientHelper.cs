@@ -111,11 +111,10 @@ namespace QuataLix.Client.Helper
                 //注意通过服务器关闭连接是关闭不了的，服务器关闭时一般读取不会阻止
                 //使用 Task.Run() 方法创建新线程 读取数据时会阻止。
                 isSplitMessage = false;
-                Span<byte> bytes2;
-                bytes2 = default;
-                bool isHeard = true;
+                Span<byte> received = default;
+                bool isHeader = true;
                 //连续读取需要用到
-                string disContinue = "";
+                string bufferMessage = "";
                 //当发送文件内容或其它大于65535,需要用到的长度
                 int contentLengthSum = 0;
                 //连续读取
@@ -145,33 +144,31 @@ namespace QuataLix.Client.Helper
                         int length = readTask.Result;
                         if (length > 0)
                         {
-                            bytes2 = bufferBytes.AsSpan().Slice(0, length);
-                            var bytes =bytes2.ToArray();
+                            received = bufferBytes.AsSpan().Slice(0, length);
 
                             //分包读取message
-                            if (isHeard)
+                            if (isHeader)
                             {
-                                isHeard = false;
+                                isHeader = false;
                                 int headerLength = 0;
                                 // 捕获 HTTP 请求
-                                HttpRequest _ = HttpRequest.Capture(bytes2, out headerLength);
-                                bytes2 = bytes2.Slice(headerLength);
-                                bytes = bytes2.ToArray();
+                                HttpRequest httpRequest = HttpRequest.Capture(received, out headerLength);
+                                received = received.Slice(headerLength);
 
                                 //判断是不是分块传输数据,当Padding=Authentication时,返回标头会有分块传输数据
-                                if (_._headers.GetValues("Transfer-Encoding") != null && _._headers.GetValues("Transfer-Encoding")[0] == "chunked")
+                                if (httpRequest._headers.GetValues("Transfer-Encoding") != null && httpRequest._headers.GetValues("Transfer-Encoding")[0] == "chunked")
                                 {
                                     isSplitMessage = true;
                                 }
                             }
 
                             //处理结束符号
-                            if (bytes2.Length >= 5 && bytes2.Slice(bytes2.Length - 5).SequenceEqual(new byte[] { 0x30, 0x0D, 0x0A, 0x0D, 0x0A }))
+                            if (received.Length >= 5 && received.Slice(received.Length - 5).SequenceEqual(new byte[] { 0x30, 0x0D, 0x0A, 0x0D, 0x0A }))
                             {
                                 isSplitMessage = false;
                             }
 
-                            disContinue = SplitBody(bytes2, ref contentLengthSum, ref disContinue);
+                            bufferMessage = SplitBody(received, ref contentLengthSum, ref bufferMessage);
                         }
                         else
                         {
@@ -199,14 +196,13 @@ namespace QuataLix.Client.Helper
         {
             //注意通过服务器关闭连接是关闭不了的，服务器关闭时一般读取不会阻止
             //使用 Task.Run() 方法创建新线程 读取数据时会阻止。
-            int isContentLength = -1;
+            int contentLength = -1;
             isSplitMessage = false;
-            Span<byte> bytes2;
-            bytes2 = default;
-            bool isHeard = true;
+            Span<byte> received = default;
+            bool isHeader = true;
             HttpRequest httpRequest = null;
             //连续读取需要用到
-            string disContinue = "";
+            string bufferMessage = "";
             //当发送文件内容或其它大于65535,需要用到的长度
             int contentLengthSum = 0;
             //连续读取
@@ -222,37 +218,36 @@ namespace QuataLix.Client.Helper
                     {
                         break;
                     }
-                    bytes2 = bufferBytes.AsSpan().Slice(0, length);
-                    var bytes =bytes2.ToArray();
+                    received = bufferBytes.AsSpan().Slice(0, length);
+                    var bytes = received.ToArray();
 
                     //分包读取message
-                    if (isHeard)
+                    if (isHeader)
                     {
-                        isHeard = false;
+                        isHeader = false;
                         int headerLength = 0;
                         // 捕获 HTTP 请求
-                        httpRequest = HttpRequest.Capture(bytes2, out headerLength);
-                        bytes2 = bytes2.Slice(headerLength);
-                        bytes = bytes2.ToArray();
+                        httpRequest = HttpRequest.Capture(received, out headerLength);
+                        received = received.Slice(headerLength);
+                        bytes = received.ToArray();
 
                         if (httpRequest._headers.GetValues("Content-Length") != null)
                         {
                             // A body split over reads is read on until its Content-Length bytes are
                             // all in; a CRLF after the body is not counted.
-                            isContentLength = Int32.Parse(httpRequest._headers.GetValues("Content-Length")[0]);
-                            while (bytes.Length < isContentLength && (length = pipe.ReadAsync(bufferBytes, 0, bufferBytes.Length).Result) > 0)
+                            contentLength = Int32.Parse(httpRequest._headers.GetValues("Content-Length")[0]);
+                            while (bytes.Length < contentLength && (length = pipe.ReadAsync(bufferBytes, 0, bufferBytes.Length).Result) > 0)
                             {
                                 bytes = bytes.Concat(bufferBytes.Take(length)).ToArray();
                             }
 
                             //判断结果中是否包含PeerAPIURL字符,得到设备信息
-                            Encoding Encode = Encoding.UTF8;
-                            string ss = Encode.GetString(bytes, 0, Math.Min(isContentLength, bytes.Length));
+                            string reply = Encoding.UTF8.GetString(bytes, 0, Math.Min(contentLength, bytes.Length));
                             t.from1.Invoke(new MethodInvoker(delegate () {
 
-                            if (ss.Contains("PeerAPIURL"))
+                            if (reply.Contains("PeerAPIURL"))
                             {
-                                JArray jsonResult = JsonConvert.DeserializeObject<JArray>(ss);
+                                JArray jsonResult = JsonConvert.DeserializeObject<JArray>(reply);
                                 if (jsonResult != null)
                                 {
                                     foreach (var item in jsonResult)
@@ -267,7 +262,6 @@ namespace QuataLix.Client.Helper
                                         {
                                             tree.Text = computeName;
                                             tree.Tag = peerAPIURL;
-                                            var obj = SynchronizationContext.Current; //获取当前UI信息上下文
                                             // TreeView nodes belong to the UI thread, so the add
                                             // is marshalled through Invoke. Only online peers are
                                             // listed.
@@ -277,11 +271,11 @@ namespace QuataLix.Client.Helper
                                 }
                             }
 
-                            if (ss.Contains("EmailAddress"))
+                            if (reply.Contains("EmailAddress"))
                             {
                                 try
                                 {
-                                    var result = JsonConvert.DeserializeObject<Verify_Deeplink_Return>(ss);
+                                    var result = JsonConvert.DeserializeObject<Verify_Deeplink_Return>(reply);
                                     if (!string.IsNullOrEmpty(result.Error))
                                     {
                                         MessageBox.Show("签名失败！", "警告", MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -307,7 +301,7 @@ namespace QuataLix.Client.Helper
                             }
 
                             //还有其它异常信息,抛出异常信息
-                            if (ss.Contains("signing failed"))
+                            if (reply.Contains("signing failed"))
                             {
                                 MessageBox.Show("签名失败！", "警告", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             }
@@ -315,9 +309,9 @@ namespace QuataLix.Client.Helper
                             // Any body that contains "Error" is parsed as an object, so a JSON
                             // array with that word throws here and the rest of this reply's
                             // handling is skipped.
-                            if (ss.Contains("Error"))
+                            if (reply.Contains("Error"))
                             {
-                                dynamic json = JObject.Parse(ss);
+                                dynamic json = JObject.Parse(reply);
                                 if (json != null && json.Error != null)
                                 {
                                     // MessageBox.Show only returns once its box is closed, so this
@@ -336,9 +330,9 @@ namespace QuataLix.Client.Helper
                                 }
                             }
 
-                            if (ss.Contains("WantRunning"))
+                            if (reply.Contains("WantRunning"))
                             {
-                                var result = JsonConvert.DeserializeObject<Prefs_Config>(ss);
+                                var result = JsonConvert.DeserializeObject<Prefs_Config>(reply);
                                 t.from1.AdvertiseRoutes = result.AdvertiseRoutes;
                                 t.from1.允许传入连接MenuItem.Checked = !result.ShieldsUp;
                                 t.from1.使用UniDNS设置MenuItem.Checked = result.CorpDNS;
@@ -426,13 +420,13 @@ namespace QuataLix.Client.Helper
                             }
 
 
-                            if (ss.Contains("profile-"))
+                            if (reply.Contains("profile-"))
                             {
                                 try
                                 {
-                                    if (ss.Trim().StartsWith("["))
+                                    if (reply.Trim().StartsWith("["))
                                     {
-                                        var resultList = JsonConvert.DeserializeObject<List<UserInfo>>(ss);
+                                        var resultList = JsonConvert.DeserializeObject<List<UserInfo>>(reply);
                                         try
                                         {
                                             // Account switching is only rebuilt when there are at
@@ -474,7 +468,7 @@ namespace QuataLix.Client.Helper
                                 }
                                 catch (Exception ex)
                                 {
-                                    Console.WriteLine("出错啦" + ss);
+                                    Console.WriteLine("出错啦" + reply);
                                 }
                             }
                             }));
@@ -485,12 +479,12 @@ namespace QuataLix.Client.Helper
                         if (isSplitMessage || ((httpRequest._headers.GetValues("Transfer-Encoding") != null) && (httpRequest._headers.GetValues("Transfer-Encoding")[0] == "chunked")))
                         {
                             //处理结束符号
-                            if (bytes2.Length >= 5)
+                            if (received.Length >= 5)
                             {
 
                                 // The end marker decides the next read. If it is missing, the loop
                                 // continues because more chunks are still owed.
-                                if (bytes2.Slice(bytes2.Length - 5).SequenceEqual(new byte[] { 0x30, 0x0D, 0x0A, 0x0D, 0x0A }))
+                                if (received.Slice(received.Length - 5).SequenceEqual(new byte[] { 0x30, 0x0D, 0x0A, 0x0D, 0x0A }))
                                 {
                                     isSplitMessage = false;
                                 }
@@ -499,7 +493,7 @@ namespace QuataLix.Client.Helper
                                     isSplitMessage = true;
                                 }
                             }
-                            disContinue = SplitBody(bytes2, ref contentLengthSum, ref disContinue);
+                            bufferMessage = SplitBody(received, ref contentLengthSum, ref bufferMessage);
                         }
                     }
 
