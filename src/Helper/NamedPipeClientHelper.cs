@@ -317,11 +317,11 @@ namespace QuataLix.Client.Helper
                                     // MessageBox.Show only returns once its box is closed, so this
                                     // loop is posted before it and runs while the box is open.
                                     t.from1.BeginInvoke(new MethodInvoker(delegate () {
-                                    foreach (var item in Application.OpenForms)
+                                    foreach (Form item in Application.OpenForms)
                                     {
-                                        if (((Form)item).Text == "错误!")
+                                        if (item.Text == "错误!")
                                         {
-                                            ((Form)item).TopMost = true;
+                                            item.TopMost = true;
                                             break;
                                         }
                                     }
@@ -664,7 +664,7 @@ namespace QuataLix.Client.Helper
             {
                 if (descContext.Contains("PeerAPIURL"))
                 {
-                    JArray jsonResult = JsonConvert.DeserializeObject<JArray>(descContext); ;
+                    JArray jsonResult = JsonConvert.DeserializeObject<JArray>(descContext);
                     if (jsonResult != null)
                     {
                         foreach (var item in jsonResult)
@@ -672,8 +672,6 @@ namespace QuataLix.Client.Helper
                             string computeName = item.SelectToken("['Node'].['ComputedName']").ToString();
                             bool online = (bool)item.SelectToken("['Node'].['Online']");
                             string peerAPIURL = item.SelectToken("['PeerAPIURL']").ToString();
-
-                            TreeNode tree = new TreeNode();
 
                             if (online)
                             {
@@ -979,9 +977,9 @@ namespace QuataLix.Client.Helper
                                 menuItems.Add(item);
                             }
                         }
-                        foreach (MenuItem items in menuItems)
+                        foreach (MenuItem item in menuItems)
                         {
-                            t.from1.授权设备MenuItem.MenuItems.Remove(items);
+                            t.from1.授权设备MenuItem.MenuItems.Remove(item);
                         }
 
                         // Stale gateways and devices are pruned before online peers are added
@@ -1005,9 +1003,9 @@ namespace QuataLix.Client.Helper
                                 menuItems.Add(item);
                             }
                         }
-                        foreach (MenuItem items in menuItems)
+                        foreach (MenuItem item in menuItems)
                         {
-                            t.from1.授权设备MenuItem.MenuItems.Remove(items);
+                            t.from1.授权设备MenuItem.MenuItems.Remove(item);
                         }
                     }
                 }
@@ -1101,41 +1099,41 @@ namespace QuataLix.Client.Helper
                 {
                     if (item.AllowedIPs.Contains("0.0.0.0/0"))
                     {
-                        var itemss = t.from1.出口网关MenuItem.MenuItems;
-                        bool isadd = true;
+                        var gatewayItems = t.from1.出口网关MenuItem.MenuItems;
+                        bool isAdd = true;
 
-                        for (int ii = 0; ii < itemss.Count; ii++)
+                        for (int ii = 0; ii < gatewayItems.Count; ii++)
                         {
                             string pKey = "";
-                            if (itemss[ii].Tag != null)
+                            if (gatewayItems[ii].Tag != null)
                             {
-                                pKey = itemss[ii].Tag.ToString().Split(',')[0];
+                                pKey = gatewayItems[ii].Tag.ToString().Split(',')[0];
                             }
                             // An existing gateway with the same StableID is renamed, not
                             // duplicated.
                             if (pKey == item.StableID)
                             {
-                                itemss[ii].Name = item.ComputedName;
-                                itemss[ii].Text = item.ComputedName;
-                                isadd = false;
+                                gatewayItems[ii].Name = item.ComputedName;
+                                gatewayItems[ii].Text = item.ComputedName;
+                                isAdd = false;
                                 break;
                             }
                         }
-                        if (isadd)
+                        if (isAdd)
                         {
                             //不存在添加新菜单项
-                            MenuItem title1 = new MenuItem();
-                            title1.Name = item.ComputedName;
-                            title1.Text = item.ComputedName;
+                            MenuItem gatewayItem = new MenuItem();
+                            gatewayItem.Name = item.ComputedName;
+                            gatewayItem.Text = item.ComputedName;
                             // The Tag keeps the StableID and the first allowed prefix, and other
                             // methods split it back apart at the comma.
-                            title1.Tag = item.StableID + "," + item.AllowedIPs[0];
-                            title1.Click += new EventHandler(t.from1.ExitNode_ClickAsync);
+                            gatewayItem.Tag = item.StableID + "," + item.AllowedIPs[0];
+                            gatewayItem.Click += new EventHandler(t.from1.ExitNode_ClickAsync);
                             if (item.StableID == usingExitNode)
                             {
-                                title1.Checked = true;
+                                gatewayItem.Checked = true;
                             }
-                            t.from1.出口网关MenuItem.MenuItems.Add(title1);
+                            t.from1.出口网关MenuItem.MenuItems.Add(gatewayItem);
                         }
 
                     }
@@ -1187,7 +1185,7 @@ namespace QuataLix.Client.Helper
                     }
                     else
                     {
-                        UserDisplayName = ((JToken)netmap.UserProfiles).SelectToken("['" + user + "'].['DisplayName']").ToString();
+                        UserDisplayName = netmap.UserProfiles.SelectToken("['" + user + "'].['DisplayName']").ToString();
                     }
                 }
                 MenuItem title = new MenuItem();
@@ -1197,13 +1195,13 @@ namespace QuataLix.Client.Helper
                     title.Name = UserDisplayName;
                     title.Text = UserDisplayName;
 
-                    MenuItem menu1 = new MenuItem();
-                    menu1.Name = item.ComputedName;
-                    menu1.Text = item.ComputedName;
-                    menu1.Tag = item.Addresses[0].Split('/')[0];
-                    menu1.Click += new EventHandler(t.from1.Device_Click);
+                    MenuItem deviceItem = new MenuItem();
+                    deviceItem.Name = item.ComputedName;
+                    deviceItem.Text = item.ComputedName;
+                    deviceItem.Tag = item.Addresses[0].Split('/')[0];
+                    deviceItem.Click += new EventHandler(t.from1.Device_Click);
 
-                    title.MenuItems.Add(menu1);
+                    title.MenuItems.Add(deviceItem);
                     if (UserDisplayName == "我的设备")
                     {
                         // Own devices go at index 1, right below the first fixed item.
@@ -1218,12 +1216,12 @@ namespace QuataLix.Client.Helper
                 {
                     if (!t.from1.授权设备MenuItem.MenuItems[UserDisplayName].MenuItems.ContainsKey(item.ComputedName))
                     {
-                        MenuItem menu1 = new MenuItem();
-                        menu1.Name = item.ComputedName;
-                        menu1.Text = item.ComputedName;
-                        menu1.Tag = item.Addresses[0].Split('/')[0];
-                        menu1.Click += new EventHandler(t.from1.Device_Click);
-                        t.from1.授权设备MenuItem.MenuItems[UserDisplayName].MenuItems.Add(menu1);
+                        MenuItem deviceItem = new MenuItem();
+                        deviceItem.Name = item.ComputedName;
+                        deviceItem.Text = item.ComputedName;
+                        deviceItem.Tag = item.Addresses[0].Split('/')[0];
+                        deviceItem.Click += new EventHandler(t.from1.Device_Click);
+                        t.from1.授权设备MenuItem.MenuItems[UserDisplayName].MenuItems.Add(deviceItem);
                     }
                 }
                 // A count of 1 or less means only the fixed first item remains, so no online
