@@ -24,7 +24,7 @@ namespace QuataLix.Client.Helper
                 try
                 {
                     await Task.Run(WaitForConnect);
-                    using var reader = new StreamReader(this.serverStream);
+                    using (var reader = new StreamReader(this.serverStream))
                     {
                         var message = await reader.ReadToEndAsync();
                         if(!string.IsNullOrEmpty(message))
@@ -37,9 +37,7 @@ namespace QuataLix.Client.Helper
                                 case "pipe2":
                                     if((AppStatus)飞网文件传输.from1.notifyIcon1.Tag==AppStatus.Online)
                                     {
-                                         
-                                        var neetBody = new TrustUrlClass(message.Substring(5));
-                                        await 飞网文件传输.from1.SendJson("Verify_Deeplink", neetBody);
+                                        await 飞网文件传输.from1.SendJson("Verify_Deeplink", new TrustUrlClass(message.Substring(5)));
                                     }
                                     else
                                     {

@@ -81,11 +81,11 @@ namespace QuataLix.Client.Helper
         /// Returns false on any write failure instead of throwing. Build uses this as the pipe
         /// health check.
         /// </summary>
-        public async Task<bool> SendMonitorMessage(string Uri)
+        public async Task<bool> SendMonitorMessage(string message)
         {
             try
             {
-                byte[] bytes = Encoding.Default.GetBytes(Uri);
+                byte[] bytes = Encoding.Default.GetBytes(message);
                 await pipe.WriteAsync(bytes, 0, bytes.Length);
                 return true;
             }
@@ -98,9 +98,9 @@ namespace QuataLix.Client.Helper
         /// Reads the reply right after writing. Callers must not run ReadMessage on the same pipe
         /// at the same time, because both would consume the same bytes.
         /// </summary>
-        public async Task SendMessage(string Uri)
+        public async Task SendMessage(string message)
         {
-            byte[] bytes = Encoding.UTF8.GetBytes(Uri);
+            byte[] bytes = Encoding.UTF8.GetBytes(message);
             await pipe.WriteAsync(bytes, 0, bytes.Length);
             await Task.Run(ReadSendMessage);
         }

@@ -14,12 +14,12 @@ namespace QuataLix.Client.Helper
         public Prefs_Config ReadPrefs()
         {
             
-            JObject obj1;
+            JObject state;
             // The path is fixed, so a missing file or folder throws here before anything is
             // parsed.
             using (StreamReader r = File.OpenText("C:\\ProgramData\\Pellerel\\server-state.conf"))
             {
-                obj1 = (JObject)JToken.ReadFrom(new JsonTextReader(r));
+                state = (JObject)JToken.ReadFrom(new JsonTextReader(r));
             }
 
            
@@ -27,7 +27,7 @@ namespace QuataLix.Client.Helper
 
             // Only the first key containing "_current" is used; enumeration follows the file's key
             // order.
-            foreach (KeyValuePair<string, JToken> item in obj1)
+            foreach (KeyValuePair<string, JToken> item in state)
             {
                 if (item.Key.Contains("_current"))
                 {
@@ -38,7 +38,7 @@ namespace QuataLix.Client.Helper
       
             // The "_current" entry holds the base64-encoded name of another key, whose value is
             // itself base64-encoded JSON, so two decodes are needed.
-            var res = obj1[Base64Decode(value)].ToString();
+            var res = state[Base64Decode(value)].ToString();
 
             res = Base64Decode(res);
 
