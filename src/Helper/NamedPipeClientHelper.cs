@@ -219,7 +219,6 @@ namespace QuataLix.Client.Helper
                         break;
                     }
                     received = bufferBytes.AsSpan().Slice(0, length);
-                    var bytes = received.ToArray();
 
                     //分包读取message
                     if (isHeader)
@@ -229,7 +228,7 @@ namespace QuataLix.Client.Helper
                         // 捕获 HTTP 请求
                         httpRequest = HttpRequest.Capture(received, out headerLength);
                         received = received.Slice(headerLength);
-                        bytes = received.ToArray();
+                        var bytes = received.ToArray();
 
                         if (httpRequest._headers.GetValues("Content-Length") != null)
                         {
