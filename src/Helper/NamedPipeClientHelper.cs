@@ -698,17 +698,12 @@ namespace QuataLix.Client.Helper
                 if (result1.Prefs != null && result1.Prefs.WantRunning && !result1.Prefs.LoggedOut)
                 {
                     //心跳同步账户信息,获取账户列表以及是否拥有管理员权限
-                    string jsons = JsonConvert.SerializeObject(new Data.Prefs_Config()
+                    await t.from1.SendPrefs(new Data.Prefs_Config()
                     {
                         WantRunning = true,
                         NetfilterMode = 0,
                         WantRunningSet = true,
                     });
-                    // The body is sent as one chunk. Its length is written in hex as the chunk
-                    // header, and the chunked terminator follows. jsons.Length counts chars, which
-                    // matches the byte count only for ASCII text.
-                    string descStringLength = Convert.ToString(jsons.Length, 16);
-                    await t.from1.SendMethod(t.from1.MessageList["ClientStatus"] + descStringLength + "\r\n" + jsons + "\r\n0\r\n\r\n");
                 }
 
                 if (result1.Prefs != null)

@@ -120,7 +120,7 @@ namespace QuataLix.Client.Tests
         {
             gmztad.Reset();
 
-            _ = App.SendJson("ClientStatus", new Prefs_Config { ExitNodeID = "nLAPTOP", ExitNodeIDSet = true });
+            _ = App.SendPrefs(new Prefs_Config { ExitNodeID = "nLAPTOP", ExitNodeIDSet = true });
             var error = OpenForm("错误!");
             error.Invoke(new MethodInvoker(error.Close));
         }
